@@ -1,0 +1,10 @@
+namespace Pelbenor.Platform.Transformers
+{
+    public class UMJounalEntryTransformer
+    {
+        /// <summary>
+        /// Fixed service route for journal statistics.
+        /// </summary>
+        public string APIRoute => "api/statistics";
+    }
+}
