@@ -35,9 +35,9 @@ namespace Pelbenor.Mapping
                 MappingInfo = _storedTypeMapping[typeof(T)];
             }
         }
-        public DBTableMapper<T> AutoBuildMapping(bool clearExistingMapping, params string[] ignoreProperties)
+        public DBTableMapper<T> AutoBuildMapping(bool autoPersistState = true, params string[] ignoreProperties)
         {
-            return AutoBuildMapping(clearExistingMapping, new DefaultSafeConverter(), ignoreProperties);
+            return AutoBuildMapping(autoPersistState, new DefaultSafeConverter(), ignoreProperties);
         }
 
 
@@ -697,7 +697,7 @@ namespace Pelbenor.Mapping
         }
           
 
-        private string GetSQLFriendlyValue(object value, Type dataType)
+        internal static string GetSQLFriendlyValue(object value, Type dataType)
         {
             if(value == null)
             {

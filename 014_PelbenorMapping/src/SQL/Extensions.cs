@@ -4,6 +4,9 @@ namespace Pelbenor.Mapping.SQL
 {
     internal static class Extensions
     {
+        public static string GetSQLFriendlyValue(this object value, System.Type dataType)
+            => DBTableMapper<object>.GetSQLFriendlyValue(value, dataType);
+
         /// <summary>
         /// Finner posisjon for første separator char i SQL
         /// </summary>

@@ -1,0 +1,28 @@
+namespace Pelbenor.BizFactory;
+using System;
+using System.Data;
+
+/// <summary>
+/// The one context of the running add-on. The host hands it its context object (US) once with Init; every
+/// add-on then reaches the host through Get().
+/// </summary>
+public class PelbenorContextSingleton : PelbenorContext
+{
+    private static PelbenorContextSingleton _instance;
+
+    private PelbenorContextSingleton(object v3Context) : base(v3Context)
+    {
+    }
+
+    public static PelbenorContextSingleton Init(object v3Context)
+    {
+        _instance = new PelbenorContextSingleton(v3Context);
+        // CoolStorage records (OnlineClientSyncData) read through the same connection and prefixes.
+        Vici.CoolStorage.CSConfig.QueryHandler = sql =>
+            _instance.RunSqlQuery(sql, out DataTable dt) ? dt : throw new InvalidOperationException(_instance.GetLastErrorFromDBCon());
+        return _instance;
+    }
+
+    public static PelbenorContextSingleton Get()
+        => _instance ?? throw new InvalidOperationException("The V3 context is not set: the host must call PelbenorContextSingleton.Init(us) first.");
+}
