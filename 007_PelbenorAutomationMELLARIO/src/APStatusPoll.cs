@@ -111,7 +111,7 @@ namespace Pelbenor.Automation.MELLARIO
             {
                 // The COM object is released on every path, including after an exception, so the
                 // library instance is not kept alive between runs.
-                if (objReceiver != null)
+                if (objReceiver != null && Marshal.IsComObject(objReceiver))
                 {
                     Marshal.ReleaseComObject(objReceiver);
                 }

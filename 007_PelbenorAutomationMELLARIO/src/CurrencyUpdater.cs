@@ -173,7 +173,7 @@ namespace Pelbenor.Automation.MELLARIO
             }
             finally
             {
-                if (objCurrency != null)
+                if (objCurrency != null && Marshal.IsComObject(objCurrency))
                 {
                     Marshal.ReleaseComObject(objCurrency);
                 }
@@ -309,7 +309,7 @@ namespace Pelbenor.Automation.MELLARIO
             finally
             {
                 //Release COM object
-                if (objResult != null)
+                if (objResult != null && Marshal.IsComObject(objResult))
                 {
                     Marshal.ReleaseComObject(objResult);
                 }

@@ -119,7 +119,7 @@ namespace Pelbenor.Automation.MELLARIO
             {
                 // Released in all cases so a failed lookup or download does not keep the COM
                 // object.
-                if (oLib != null)
+                if (oLib != null && Marshal.IsComObject(oLib))
                 {
                     Marshal.ReleaseComObject(oLib);
                     oLib = null;

@@ -63,6 +63,8 @@ namespace Pelbenor.Automation.MELLARIO
             {
                 var activexHelper = new ActivexHelper();
                 activexHelper.CreateObject("uPurringLib.uPurring", ref uf_purring);
+                if (uf_purring == null)
+                    throw new Exception("CreateObject failed");
             }
             catch (Exception)
             {
@@ -70,7 +72,7 @@ namespace Pelbenor.Automation.MELLARIO
             }
             finally
             {
-                if (uf_purring != null)
+                if (uf_purring != null && Marshal.IsComObject(uf_purring))
                     Marshal.ReleaseComObject(uf_purring);
                 uf_purring = null;
             }

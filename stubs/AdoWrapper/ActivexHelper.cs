@@ -42,17 +42,8 @@ namespace AdoWrapper
 
         private bool Try(Action action)
         {
-            try
-            {
-                action();
-                LastError = null;
-                return true;
-            }
-            catch (Exception e)
-            {
-                LastError = (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message;
-                return false;
-            }
+            try { action(); LastError = null; return true; }
+            catch (Exception e) { LastError = (e is TargetInvocationException && e.InnerException != null ? e.InnerException : e).Message; return false; }
         }
 
         public bool CreateObject(string progId, ref object obj)

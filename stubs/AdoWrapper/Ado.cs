@@ -19,17 +19,8 @@ namespace AdoWrapper
 
         internal bool Try(Action action)
         {
-            try
-            {
-                action();
-                LastError = null;
-                return true;
-            }
-            catch (Exception e)
-            {
-                LastError = e.Message;
-                return false;
-            }
+            try { action(); LastError = null; return true; }
+            catch (Exception e) { LastError = e.Message; return false; }
         }
 
         public bool Execute(string sql) => Try(() => Connection.Execute(sql));

@@ -111,7 +111,6 @@ namespace AdoWrapper
         // ---- T-SQL text rewriting ------------------------------------------------------------
 
         private const string InfoSchema = "(SELECT name AS TABLE_NAME, 'dbo' AS TABLE_SCHEMA, 'BASE TABLE' AS TABLE_TYPE FROM {0}.sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%')";
-        private const string Name = @"(?:""?\w+""?\.)?""?\w+""?";
 
         /// <summary>Rewrites, in order, each matched outside string literals and comments; g[i] is group i's text.</summary>
         private static readonly (string Pattern, Func<Connection, string[], string> To)[] Rules =
@@ -121,6 +120,8 @@ namespace AdoWrapper
             (@"(?:""?(\w+)""?\.)?\bINFORMATION_SCHEMA\.TABLES\b", (c, g) => string.Format(InfoSchema, g[1] != null ? c.Schema(g[1]) : c.Current)),
             (@"(?<![\w.""])(?:""?dbo""?\.)?\bsysobjects\b",
                 (c, g) => "(SELECT name, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE '' END AS xtype FROM " + c.Current + ".sqlite_master)"),
+            (@"\bsys\.columns\b", (c, g) => "(SELECT p.name, m.name AS table_name FROM " + c.Current + ".sqlite_master m, pragma_table_info(m.name, '" + c.Current.Trim('"') + "') p WHERE m.type = 'table')"),
+            (@"\bCOL_LENGTH\s*\(\s*'([^']*)'\s*,\s*'([^']*)'\s*\)", (c, g) => c.ColLength(g[1], g[2])),
             (@"(?<![\w.""])""?(\w+)""?\.(?:""?dbo""?)?\.", (c, g) => c.Schema(g[1]) + "."),          // db..T, db.dbo.T
             (@"(?<![\w.""])""?dbo""?\.", (c, g) => ""),                                             // dbo.T -> T
             (@"\bCREATE\s+(UNIQUE\s+)?INDEX\s+(""?\w+""?)\s+ON\s+(?:(""?\w+""?)\.)?",                 // schema goes on the index
@@ -136,9 +137,26 @@ namespace AdoWrapper
             (@"\bWITH\s*\(\s*NOLOCK\s*\)", (c, g) => ""),
             (@"\bCOLLATE\s+\w+", (c, g) => ""),
             // OUTER APPLY (select top 1 cols FROM T x where ...) a -> LEFT JOIN T a ON a.rowid = (first matching row)
-            (@"\bOUTER\s+APPLY\s*\(\s*SELECT\s+TOP\s*\(?\s*1\s*\)?\s+[\w.,\s]+?\s+FROM\s+(" + Name + @")\s+(\w+)\s+(WHERE\s[^()]*?)\)\s*(\w+)",
+            (@"\bOUTER\s+APPLY\s*\(\s*SELECT\s+TOP\s*\(?\s*1\s*\)?\s+[\w.,\s]+?\s+FROM\s+((?:""?\w+""?\.)?""?\w+""?)\s+(\w+)\s+(WHERE\s[^()]*?)\)\s*(\w+)",
                 (c, g) => "LEFT JOIN " + g[1] + " " + g[4] + " ON " + g[4] + ".rowid = (SELECT " + g[2] + ".rowid FROM " + g[1] + " " + g[2] + " " + g[3] + " LIMIT 1)"),
         };
+
+        private static readonly (string Decl, int Size)[] ColumnSizes =
+            { ("BIGINT", 8), ("TINYINT", 1), ("SMALLINT", 2), ("INT", 4), ("BIT", 1), ("SMALLDATETIME", 4), ("DATETIME", 8), ("DATE", 3), ("REAL", 4), ("DEC", 9), ("NUMERIC", 9) };
+
+        /// <summary>COL_LENGTH('db..Table', 'Column'): the column's size in bytes, NULL when there is no such column.</summary>
+        private string ColLength(string table, string column)
+        {
+            var m = Regex.Match(table.Trim(), @"^(?:\[?(\w+)\]?\.(?:\[?dbo\]?)?\.)?\[?(\w+)\]?$");
+            string schema = (m.Groups[1].Success ? Schema(m.Groups[1].Value) : Current).Trim('"');
+            string type = (string)Scalar("SELECT type FROM pragma_table_info(@t, @s) WHERE lower(name) = lower(@c)", new KeyValuePair<string, object>("@t", m.Groups[2].Value),
+                new KeyValuePair<string, object>("@s", schema), new KeyValuePair<string, object>("@c", column));
+            if (type == null) return "NULL";
+            type = type.ToUpperInvariant();
+            var n = Regex.Match(type, @"(N?)(?:VAR)?(?:CHAR|BINARY)\s*\((\d+)");
+            return n.Success ? (int.Parse(n.Groups[2].Value) * (n.Groups[1].Length + 1)).ToString()
+                : ColumnSizes.FirstOrDefault(x => type.Contains(x.Decl)).Size is int size && size > 0 ? size.ToString() : "8";
+        }
 
         /// <summary>T-SQL statement -> SQLite text; attaches each database it names.</summary>
         public string Translate(string tsql)

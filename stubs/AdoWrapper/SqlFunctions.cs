@@ -30,8 +30,5 @@ namespace AdoWrapper
 
         [SqliteFunction(Name = "MONTH", Arguments = 1, FuncType = FunctionType.Scalar)]
         private class Month : SqliteFunction { public override object Invoke(object[] a) => Date(a[0])?.Month; }
-
-        [SqliteFunction(Name = "DAY", Arguments = 1, FuncType = FunctionType.Scalar)]
-        private class Day : SqliteFunction { public override object Invoke(object[] a) => Date(a[0])?.Day; }
     }
 }
