@@ -1,5 +1,7 @@
 using IdentityModel.Client;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Linq;
 using System;
 using System.Net.Http;
 using System.Text;
@@ -90,7 +92,7 @@ namespace Pelbenor.Platform
         /// </summary>
         static PlatformSession()
         {
-            Mapping.RegisterMappingForAllTypes();
+            Transformers.Mapping.RegisterMappingForAllTypes();
             //Her kan vi tilføje flere Register ting
             PlatformEntityLink.CheckDBTable();
             PlatformAPILogRepository.CheckDBTable();
@@ -249,6 +251,45 @@ namespace Pelbenor.Platform
                 _vatCodeLookup = new VatCodeLookup(this);
             }
             return _vatCodeLookup;
+        }
+
+        public async Task<List<NumberSeries>> GetNumberSeries(int seriesType)
+        {
+            return await GetNumberSeriesLookup().GetNumberSeries(seriesType);
+        }
+
+        /// <summary>
+        /// ID, number and name of a model's entities, read through the statistics route. Filter and
+        /// expand may be null.
+        /// </summary>
+        public async Task<List<PlatformEntitySlim>> GetSlimEntityList(string model, string numberField, string nameField, string filter, string expand)
+        {
+            string route = $"api/statistics?model={model}&select=ID as ID,{numberField} as NumberValue,{nameField} as NameValue"
+                + (string.IsNullOrWhiteSpace(filter) ? "" : "&filter=" + filter)
+                + (string.IsNullOrWhiteSpace(expand) ? "" : "&expand=" + expand);
+            return JObject.Parse(await Get(route))["Data"].ToObject<List<PlatformEntitySlim>>();
+        }
+
+        /// <summary>The ID of the model's entity whose lookup field holds the key; null when there is none.</summary>
+        public async Task<int?> GetEntityID(string model, string lookupField, string key, bool isAlphaNumeric)
+        {
+            string value = isAlphaNumeric ? "'" + key.Replace("'", "''") + "'" : key;
+            return (await GetSlimEntityList(model, lookupField, lookupField, $"{lookupField} eq {value}", null)).FirstOrDefault()?.ID;
+        }
+
+        /// <summary>The ID of the platform dimension value with the given number; null when there is none.</summary>
+        public async Task<int?> GetDimensionID(int platformType, int number)
+        {
+            var info = DimensionTransformer.GetModelInfo(platformType, new List<string> { number.ToString() });
+            return (await GetSlimEntityList(info.Name, info.NumberField, info.NameField, info.Filter, info.ExpandProperty)).FirstOrDefault(e => e.NumberValueNumeric == number)?.ID;
+        }
+
+        /// <summary>The platform dimension value with the given ID; null when it can't be read.</summary>
+        public async Task<IDimensionModel> GetDimension(int platformType, int id)
+        {
+            var response = await SafeGet(RouteHelper.GetDimensionRoute(platformType) + "/" + id);
+            if (!response.IsSuccess) { return null; }
+            return (IDimensionModel)JsonConvert.DeserializeObject(response.ResponseRaw, platformType == 1 ? typeof(Project) : platformType == 2 ? typeof(Department) : typeof(CustomDimension));
         }
 
         /// <summary>

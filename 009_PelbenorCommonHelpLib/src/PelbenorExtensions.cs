@@ -50,6 +50,9 @@ namespace Pelbenor.Common.HelpLib
 
         /// <summary>The route with one '/' at its end, so an id can follow it.</summary>
         public static string EnsureLastSlash(this string route) => route == null || route.EndsWith("/") ? route : route + "/";
+
+        /// <summary>The first value that is not null (e.g. a customer's invoice address row, else its main row).</summary>
+        public static T Coalesce<T>(T first, T second) where T : class => first ?? second;
     }
 
     public enum AspectRatio

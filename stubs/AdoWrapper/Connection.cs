@@ -132,13 +132,15 @@ namespace AdoWrapper
             (@"\(\s*MAX\s*\)", (c, g) => ""),                                                      // varchar(MAX)
             (@"\bISNULL\s*\(", (c, g) => "IFNULL("),
             (@"\bLEN\s*\(", (c, g) => "LENGTH("),
+            (@"\bDELETE\s+(?!FROM\b)", (c, g) => "DELETE FROM "),                                   // DELETE T -> DELETE FROM T
             (@"\bGETDATE\s*\(\s*\)", (c, g) => "datetime('now','localtime')"),
             (@"\bCAST\s*\(((?:[^()]|\([^()]*\))*?)\s+AS\s+DATE\s*\)", (c, g) => "date(" + g[1] + ")"),
             (@"\bWITH\s*\(\s*NOLOCK\s*\)", (c, g) => ""),
-            (@"\bCOLLATE\s+\w+", (c, g) => ""),
+            (@"\bCOLLATE\s+(?!NOCASE\b)\w+", (c, g) => ""),                                  // SQLite's own NOCASE stays (schema.sql)
             // OUTER APPLY (select top 1 cols FROM T x where ...) a -> LEFT JOIN T a ON a.rowid = (first matching row)
-            (@"\bOUTER\s+APPLY\s*\(\s*SELECT\s+TOP\s*\(?\s*1\s*\)?\s+[\w.,\s]+?\s+FROM\s+((?:""?\w+""?\.)?""?\w+""?)\s+(\w+)\s+(WHERE\s[^()]*?)\)\s*(\w+)",
-                (c, g) => "LEFT JOIN " + g[1] + " " + g[4] + " ON " + g[4] + ".rowid = (SELECT " + g[2] + ".rowid FROM " + g[1] + " " + g[2] + " " + g[3] + " LIMIT 1)"),
+            // (only the selected columns are exposed, as with APPLY)
+            (@"\bOUTER\s+APPLY\s*\(\s*SELECT\s+TOP\s*\(?\s*1\s*\)?\s+([\w.,\s]+?)\s+FROM\s+((?:""?\w+""?\.)?""?\w+""?)\s+(\w+)\s+(WHERE\s[^()]*?)\)\s*(\w+)",
+                (c, g) => "LEFT JOIN (SELECT " + g[3] + ".rowid AS apply_rowid, " + g[1] + " FROM " + g[2] + " " + g[3] + ") " + g[5] + " ON " + g[5] + ".apply_rowid = (SELECT " + g[3] + ".rowid FROM " + g[2] + " " + g[3] + " " + g[4] + " LIMIT 1)"),
         };
 
         private static readonly (string Decl, int Size)[] ColumnSizes =
@@ -164,7 +166,18 @@ namespace AdoWrapper
             Mask(tsql, out string sql);
             foreach (var rule in Rules)
                 sql = Replace(sql, rule.Pattern, g => rule.To(this, g));
-            return Top(sql);
+            return OrderByOutputColumn(Top(sql));
+        }
+
+        /// <summary>
+        /// ORDER BY name at the end of a SELECT: T-SQL takes name from the select list (v.Varenr), where SQLite finds it
+        /// ambiguous when joined tables have it too; it becomes that select list column.
+        /// </summary>
+        private static string OrderByOutputColumn(string sql)
+        {
+            Match m = Regex.Match(Mask(sql, out _), @"^\s*SELECT\s(.*?)\sFROM\s.*\bORDER\s+BY\s+(\w+)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            Match col = m.Success ? Regex.Match(m.Groups[1].Value, @"\b\w+\.""?" + m.Groups[2].Value + @"\b(?!""?\s+AS\b)", RegexOptions.IgnoreCase) : Match.Empty;
+            return col.Success ? sql.Substring(0, m.Groups[2].Index) + sql.Substring(m.Groups[1].Index + col.Index, col.Length) + sql.Substring(m.Groups[2].Index + m.Groups[2].Length) : sql;
         }
 
         /// <summary>SELECT [DISTINCT] TOP n ... -> SELECT [DISTINCT] ... LIMIT n, at the end of the enclosing group.</summary>

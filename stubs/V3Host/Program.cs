@@ -65,7 +65,7 @@ namespace V3Host
             if (string.IsNullOrWhiteSpace(folder))
                 throw new ArgumentException("No database folder given (--db folder, or V3_DB_FOLDER).");
             int clientNo = int.Parse(client), yearNo = int.Parse(year);
-            var connection = new Connection(folder, $"pelbenor_{clientNo}_{yearNo}");
+            var connection = new Connection(folder, $"pelbenor_{clientNo}"); // the client database, as the host's own connection (tables without prefix live there)
             var us = new US(connection, clientNo, yearNo, user, 1);
             var context = PelbenorContextSingleton.Init(us);
             string schema = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "schema.sql"));

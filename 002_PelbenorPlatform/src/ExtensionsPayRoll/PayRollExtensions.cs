@@ -9,15 +9,9 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Pelbenor.BizFactory;
 using Pelbenor.Common.CTextInterop;
-using Pelbenor.Common.QueryObject;
-using Pelbenor.Documents;
-using Pelbenor.Platform.Attributes;
-using Pelbenor.Platform.Caching;
-using Pelbenor.Platform.Context;
 using Pelbenor.Platform.Helpers;
 using Pelbenor.Platform.Models;
 using Pelbenor.Platform.Models.Statistics;
-using Pelbenor.Platform.ObjectFactory;
 using Pelbenor.Platform.Transformers;
 
 namespace Pelbenor.Platform.ExtensionsPayRoll
@@ -885,7 +879,7 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
             try { 
                 dynamic us = null;
                 var activex = new ActivexHelper();
-                activex.CreateObject(objStr, out us);
+                activex.CreateObject(objStr, ref us);
                 // Each COM object gets the V3 context before any method is called on it.
                 us.us = PelbenorContextSingleton.Get().GetV3Context();
                 return us;

@@ -22,7 +22,7 @@ public static class JSONHelper
 	/// Returns null when the path matches nothing; Single throws when it matches more than one
 	/// token.
 	/// </summary>
-	public static string GetSingleValue(string json, string tokePath)
+	public static string GetSingleValue(this string json, string tokePath)
 	{
 		IEnumerable<JToken> tokens = JObject.Parse(json).SelectTokens(tokePath);
 		if (!tokens.Any())

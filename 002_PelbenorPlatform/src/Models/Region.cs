@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Pelbenor.Platform.Attributes;
 using Pelbenor.Platform.Models.Statistics;
 
 namespace Pelbenor.Platform.Models

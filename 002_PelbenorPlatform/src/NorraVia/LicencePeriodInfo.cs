@@ -10,7 +10,7 @@ namespace Pelbenor.Platform.NorraVia
     /// A licence period within one calendar year, split into whole months and leftover days for
     /// display.
     /// </summary>
-    internal class LicencePeriodInfo
+    public class LicencePeriodInfo
     {
         public DateTime FromDate { get; set; }
         public DateTime ToDate { get; set; }

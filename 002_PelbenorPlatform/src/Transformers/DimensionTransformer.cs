@@ -227,7 +227,7 @@ namespace Pelbenor.Platform.Transformers
             else _customDimTableMapper = new DBTableMapper<CustomDimension>();
         }
 
-        private PlatformModelInfo GetModelInfo(int platformDimTypeNumber, List<string> pkFilter)
+        internal static PlatformModelInfo GetModelInfo(int platformDimTypeNumber, List<string> pkFilter)
         {
             // Types 3 and 4 ignore the key filter and return the full web list.
             if (platformDimTypeNumber == 1)

@@ -1,12 +1,6 @@
 using System;
 using Pelbenor.Mapping;
 using Pelbenor.Platform.Models;
-using Pelbenor.V3.Base.Model.Models.Employee;
-using Pelbenor.V3.Base.Model.Models.Finance;
-using Pelbenor.V3.Base.Model.Models.ProductionOrder;
-using Pelbenor.V3.Base.Model.Models.Salary;
-using Pelbenor.V3.Base.Model.Models.TimeTracking;
-using Pelbenor.V3.Base.Model.Models.DatawarehouseEntry;
 using Pelbenor.Platform.Models.Statistics;
 
 

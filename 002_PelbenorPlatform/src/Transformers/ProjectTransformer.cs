@@ -8,11 +8,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Pelbenor.Common;
 using Pelbenor.Common.HelpLib;
-using Pelbenor.DB;
 using Pelbenor.Mapping;
 using Pelbenor.Platform.Models;
-using Pelbenor.Platform.Session;
-using Pelbenor.V3.Base.Model.Models.Finance;
 
 namespace Pelbenor.Platform.Transformers
 {
@@ -45,6 +42,17 @@ namespace Pelbenor.Platform.Transformers
             isNumeric = true;
             var pr = entity as Project;
             return pr == null ? (object)0 : pr.ProjectNumberNumeric;
+        }
+
+        public Task<IList> LoadFromV3(List<string> pkList, PlatformSession session)
+        {
+            return LoadFromV3(pkList, session, CancellationToken.None);
+        }
+
+        public List<TransformValidationResult> IsValidForSend(object entity, out int webID)
+        {
+            webID = (entity as Project)?.ID ?? 0;
+            return new List<TransformValidationResult>();
         }
 
         public async Task<IList> LoadFromV3(List<string> pkList, PlatformSession session, CancellationToken cancelToken)

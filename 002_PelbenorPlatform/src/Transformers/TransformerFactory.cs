@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using Pelbenor.Common.HelpLib;
 using Pelbenor.Platform.Models;
-using Pelbenor.Platform.Session;
 using System;
 using System.Collections.Generic;
 using System.Linq;
