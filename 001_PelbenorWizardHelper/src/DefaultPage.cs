@@ -23,7 +23,7 @@ namespace Pelbenor.WizardHelper
         /// Name and description must be non-blank and the factory non-null, or
         /// ArgumentNullException is thrown.
         /// </summary>
-        public DefaultPage(string name, string description, Func<IPageContent> contentCreator, Switch contentCashing)
+        public DefaultPage(string name, string description, Func<IPageContent> contentCreator, Switch contentCashing = Switch.Off)
         {
             if (string.IsNullOrWhiteSpace(name))
             {

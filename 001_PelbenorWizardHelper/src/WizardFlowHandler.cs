@@ -107,6 +107,7 @@ namespace Pelbenor.WizardHelper
             e.Index = requestIndex;
             RequestPage(this, e);
             isLastPage = e.IsLastPage;
+            e.Page?.AttachFlowControl(this);
             return e.Page;
         }
 
