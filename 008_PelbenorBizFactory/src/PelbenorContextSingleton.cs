@@ -20,6 +20,15 @@ public class PelbenorContextSingleton : PelbenorContext
         // CoolStorage records (OnlineClientSyncData) read through the same connection and prefixes.
         Vici.CoolStorage.CSConfig.QueryHandler = sql =>
             _instance.RunSqlQuery(sql, out DataTable dt) ? dt : throw new InvalidOperationException(_instance.GetLastErrorFromDBCon());
+        // ReadSafe/Save of the records (010's blob records) pass their values as parameters.
+        Vici.CoolStorage.CSConfig.CommandHandler = (sql, args) =>
+        {
+            var cmd = new AdoWrapper.AdoCommand(_instance.GetConnection()) { CommandText = _instance.TranslateSql(sql) };
+            foreach (var a in args)
+                cmd.AddParameter(a.Key, a.Value, a.Value is byte[] ? AdoWrapper.adoDataType.BINARY : a.Value is int ? AdoWrapper.adoDataType.INTEGER : AdoWrapper.adoDataType.VARCHAR, 0);
+            DataSet ds = null;
+            return cmd.ExecuteQuery(ref ds) ? ds.Tables[0] : throw new InvalidOperationException(cmd.LastError);
+        };
         return _instance;
     }
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using pelbenor.progress;
+using CastingClass = pelbenor.edag.lps.MyExtensionSupport;
 using Pelbenor.BizFactory;
 
 namespace pelbenor.lps.agarate

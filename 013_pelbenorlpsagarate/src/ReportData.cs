@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using pelbenor.progress;
+using CastingClass = pelbenor.edag.lps.MyExtensionSupport;
 using Pelbenor.BizFactory;
 
 

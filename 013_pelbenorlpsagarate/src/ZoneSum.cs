@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using pelbenor.progress;
+using CastingClass = pelbenor.edag.lps.MyExtensionSupport;
 
 namespace pelbenor.lps.agarate
 {

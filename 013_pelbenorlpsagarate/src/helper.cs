@@ -1,5 +1,5 @@
 using System;
-using pelbenor.progress;
+using CastingClass = pelbenor.edag.lps.MyExtensionSupport;
 
 namespace pelbenor.lps.agarate
 {

@@ -372,6 +372,14 @@ namespace AdoWrapper
             ("CHAR", typeof(string)), ("TEXT", typeof(string)), ("BINARY", typeof(byte[])), ("IMAGE", typeof(byte[])), ("BLOB", typeof(byte[])),
         };
 
+        /// <summary>A date column may hold a string literal in the client's date format (written as '{DateTime.Now}'), which
+        /// SQL Server would have converted on writing: it is read in that format.</summary>
+        private static object Value(SqliteDataReader r, int i)
+        {
+            try { return r.GetValue(i); }
+            catch (FormatException) { return DateTime.Parse(r.GetString(i), CultureInfo.CurrentCulture); }
+        }
+
         private static DataTable ReadTable(SqliteDataReader r)
         {
             var dt = new DataTable("Table");
@@ -380,7 +388,7 @@ namespace AdoWrapper
             var names = Enumerable.Range(0, n).Select(r.GetName).ToArray();
             var rows = new List<object[]>();
             while (r.Read())
-                rows.Add(Enumerable.Range(0, n).Select(i => r.IsDBNull(i) ? DBNull.Value : r.GetValue(i)).ToArray());
+                rows.Add(Enumerable.Range(0, n).Select(i => r.IsDBNull(i) ? DBNull.Value : Value(r, i)).ToArray());
             for (int i = 0; i < n; i++)
             {
                 Type t = DeclaredTypes.FirstOrDefault(d => decl[i].Contains(d.Decl)).Type;

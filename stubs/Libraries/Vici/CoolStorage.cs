@@ -16,13 +16,13 @@ namespace Vici.CoolStorage
         public string TableName { get; }
     }
 
-    public static class CSConfig
+    public static partial class CSConfig
     {
         /// <summary>Runs a SELECT and returns its rows; set by the program that owns the database connection.</summary>
         public static Func<string, DataTable> QueryHandler { get; set; }
     }
 
-    public abstract class CSObject<T, TKey> where T : CSObject<T, TKey>
+    public abstract partial class CSObject<T, TKey> where T : CSObject<T, TKey>
     {
         private static Type _implementation;
 
@@ -34,17 +34,20 @@ namespace Vici.CoolStorage
             var table = CSConfig.QueryHandler("SELECT * FROM " + map.TableName + (string.IsNullOrEmpty(filter) ? "" : " WHERE " + filter));
             var list = new List<T>();
             foreach (DataRow row in table.Rows)
-            {
-                var item = (T)Activator.CreateInstance(Implementation());
-                foreach (DataColumn col in table.Columns)
-                {
-                    var prop = typeof(T).GetProperty(col.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                    if (prop != null && row[col] != DBNull.Value)
-                        prop.SetValue(item, Convert.ChangeType(row[col], Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
-                }
-                list.Add(item);
-            }
+                list.Add(Fill(row));
             return list;
+        }
+
+        private static T Fill(DataRow row)
+        {
+            var item = (T)Activator.CreateInstance(Implementation());
+            foreach (DataColumn col in row.Table.Columns)
+            {
+                var prop = typeof(T).GetProperty(col.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (prop != null && row[col] != DBNull.Value)
+                    prop.SetValue(item, Convert.ChangeType(row[col], Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType));
+            }
+            return item;
         }
 
         // Builds, once, a subclass of T whose abstract properties are backed by fields.
