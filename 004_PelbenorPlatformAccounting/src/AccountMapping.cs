@@ -44,7 +44,7 @@ namespace Pelbenor.Platform.Accounting
 				var sql = $@"IF NOT (EXISTS (SELECT * FROM Pelbenor_{databaseName}.INFORMATION_SCHEMA.TABLES                         
 				                                Where  TABLE_NAME = 'TransImportAccoutMap'))
 				                                BEGIN
-					                                create table TransImportAccoutMap
+					                                create table Pelbenor_{databaseName}..TransImportAccoutMap
 					                                (
 						                                ID int PRIMARY KEY IDENTITY(1,1) NOT NULL,
 						                                OrgAccount INT NOT NULL,

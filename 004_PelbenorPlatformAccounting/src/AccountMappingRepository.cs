@@ -23,6 +23,8 @@ namespace Pelbenor.Platform.Accounting
         /// </summary>
         static AccountMappingRepository()
         {
+            // The table is made by AccountMapping's static constructor, which must run before the first load.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AccountMapping).TypeHandle);
             DBTableMapper<AccountMapping> configMapper = new DBTableMapper<AccountMapping>(null);
             configMapper
                 .AddReadOnlyMapping("ID", (mapping, val) => mapping.Id = PELBENORConvert.ToInt(val, 0))

@@ -102,16 +102,16 @@ namespace Pelbenor.Platform.Accounting
             if (entity is Account account)
             {
                 webID = account.ID;
-                validationResultList.Add(account.VatTypeID.HasNonZeroValue() ? new TransformValidationResult(ValidationResultType.OK,             "Momskode funnet") : 
+                validationResultList.Add(account.VatTypeID.HasNonZeroValue() ? new TransformValidationResult(ValidationResultType.Ok,             "Momskode funnet") : 
                                                                                new TransformValidationResult(ValidationResultType.Error, "Ingen momskode funnet"));
                 // CustomerID and SupplierID are set to 99 by LoadFromV3 for local account types 1
                 // and 2, so those accounts fail here.
-                validationResultList.Add(account.CustomerID == 0             ? new TransformValidationResult(ValidationResultType.OK,             "Ingen kobling til kunde") : 
+                validationResultList.Add(account.CustomerID == 0             ? new TransformValidationResult(ValidationResultType.Ok,             "Ingen kobling til kunde") : 
                                                                                new TransformValidationResult(ValidationResultType.Error, $"Konto {account.AccountNumber} er koblet mot kunde. Dette er ikke støttet i opplastingen"));
-                validationResultList.Add(account.SupplierID == 0             ? new TransformValidationResult(ValidationResultType.OK,             "Ingen kobling til leverandør") : 
+                validationResultList.Add(account.SupplierID == 0             ? new TransformValidationResult(ValidationResultType.Ok,             "Ingen kobling til leverandør") : 
                                                                                new TransformValidationResult(ValidationResultType.Error, $"Konto {account.AccountNumber} er koblet mot leverandør. Dette er ikke støttet i opplastingen"));
                 // A non-zero currency is an error; only accounts without a currency pass.
-                validationResultList.Add(!account.CurrencyCodeID.HasNonZeroValue() ? new TransformValidationResult(ValidationResultType.OK,             "Valuta i NOK")  : 
+                validationResultList.Add(!account.CurrencyCodeID.HasNonZeroValue() ? new TransformValidationResult(ValidationResultType.Ok,             "Valuta i NOK")  : 
                                                                                new TransformValidationResult(ValidationResultType.Error, $"Konto {account.AccountNumber} har valuta. Dette er ikke støttet i opplastingen"));
             }
             else

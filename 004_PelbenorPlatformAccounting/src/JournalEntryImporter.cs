@@ -67,6 +67,19 @@ namespace Pelbenor.Platform.Accounting
 
         }
 
+        /// <summary>
+        /// The lines of one web voucher, with the same expands as GetEntities, so ImportToV3 can book them.
+        /// </summary>
+        public async Task<List<JournalEntryLine>> GetJournalEntryLines(PlatformSession session, string journalEntryNumber)
+        {
+            string uri = "api/biz/journalentrylines?expand=Dimensions,Account,SubAccount,VatType,VatJournalEntryPost,VatJournalEntryPost.Account" +
+                         $"&Filter=JournalEntryNumber eq '{(journalEntryNumber ?? "").Replace("'", "''")}'";
+            var response = await session.SafeGetIgnoreNulls<List<JournalEntryLine>>(uri);
+            if (!response.IsSuccess)
+                throw new Exception($"Nedlasting av bilag {journalEntryNumber} feilet. {response.ErrorMessage}");
+            return response.Result;
+        }
+
         public async Task<ImportResult> ImportToV3(IList entites, PlatformSession session, CancellationToken cancelToken, IProgress<ImportProgressData> progress)
         {
             var jEntries = entites as List<JournalEntryLine>;

@@ -49,7 +49,7 @@ namespace Pelbenor.Platform.Accounting
             {
                 // The standard library object is only needed to fetch the layout, so it is
                 // released here even when the layout lookup throws.
-                if (accountingStd != null)
+                if (accountingStd != null && Marshal.IsComObject(accountingStd))
                     Marshal.ReleaseComObject(accountingStd);
             }
         }
@@ -153,7 +153,7 @@ namespace Pelbenor.Platform.Accounting
             {
                 if (disposing)
                 {
-                    if (_v3LedgerLib != null)
+                    if (_v3LedgerLib != null && Marshal.IsComObject(_v3LedgerLib))
                         Marshal.ReleaseComObject(_v3LedgerLib);
                 }
 

@@ -50,7 +50,7 @@ namespace Pelbenor.Platform.Payroll
 
         public V3Employment Get(int id)
         {
-            return _dbMapper.LoadSingle(GetSQL($"where ID = {id}",""));
+            return _dbMapper.LoadSingle(GetSQL($"where e.ID = {id}",""));
         }
 
         public List<V3Employment> GetAll()

@@ -13,7 +13,8 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Item = Pelbenor.Platform.Models.Item;
+using Pelbenor.Platform.NorraVia;
+using Item = Pelbenor.Platform.Sales.Item;
 
 namespace Pelbenor.Platform.Sales
 {
@@ -33,7 +34,7 @@ namespace Pelbenor.Platform.Sales
         public OrderTransformer() : base()
         {
             _headModelMapper = new DBTableMapper<CustomerOrder>();
-            _lineModelMapper = new DBTableMapper<Pelbenor.Platform.Models.Item>();
+            _lineModelMapper = new DBTableMapper<Item>();
         }
 
         public string APIRoute

@@ -2,13 +2,13 @@ using System;
 
 namespace Pelbenor.Platform.Sales
 {
-    internal class SalesUtils
+    internal static class SalesUtils
     {
         /// <summary>
         /// Removes every non-digit, e.g. "12-34 5" gives "12345". Null or whitespace gives null,
         /// while text with no digits gives "".
         /// </summary>
-        public static string OnlyNumbers(string value)
+        public static string OnlyNumbers(this string value)
         {
             if (string.IsNullOrWhiteSpace(value))
                 return null;
