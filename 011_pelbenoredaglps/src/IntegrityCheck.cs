@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using pelbenor.edag.xml;
 using pelbenor.edag.data;
-using Layout;
 using System.Windows;
 
 namespace pelbenor.edag.lps

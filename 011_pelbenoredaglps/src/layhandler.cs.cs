@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 using Pelbenor.Common.Layouts;
 
-namespace pelbenor.edag.lps
+namespace pelbenor
 {
   class layhandler
   {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.ComponentModel;
-using pelbenor.edag.dbm;
 using pelbenor.edag.data;
 using System.Data.OleDb;
 using Ionic.Zip;
@@ -19,7 +18,6 @@ using pelbenor.edag.tbm;
 using pelbenor.edag.retur;
 
 using System.Xml.Serialization;
-using pelbenor.edag.lps.views;
 
 namespace pelbenor.edag.lps
 {

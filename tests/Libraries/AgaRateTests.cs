@@ -1,7 +1,6 @@
-extern alias agarate;
 using System.Data;
 using System.Linq;
-using agarate::pelbenor.lps.agarate;
+using pelbenor.lps.agarate;
 using NUnit.Framework;
 using Pelbenor.BizFactory;
 

@@ -77,7 +77,7 @@ namespace Pelbenor.Platform.PayRollImport.UI
           {
               // Runs on success and on every exception, so the COM object is released whichever
               // branch created it.
-              if (StdPlatform_Impl != null)
+              if (StdPlatform_Impl != null && System.Runtime.InteropServices.Marshal.IsComObject(StdPlatform_Impl))
                   System.Runtime.InteropServices.Marshal.ReleaseComObject(StdPlatform_Impl);
           }
 
@@ -124,7 +124,7 @@ namespace Pelbenor.Platform.PayRollImport.UI
           }
           finally
           {
-              if (StdPlatform_Impl != null)
+              if (StdPlatform_Impl != null && System.Runtime.InteropServices.Marshal.IsComObject(StdPlatform_Impl))
                   System.Runtime.InteropServices.Marshal.ReleaseComObject(StdPlatform_Impl);
           }
       }

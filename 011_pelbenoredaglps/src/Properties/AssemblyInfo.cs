@@ -1,0 +1,2 @@
+// The tests reach IntegrityCheck, which the host does not see.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
