@@ -60,6 +60,8 @@ namespace Pelbenor.WizardHelper
         public void Show(IWin32Window owner)
         {
             Icon = Common.HelpLib.PELBENORHelper.GetPelbenorIcon();
+            // Mono's ShowDialog disables every other open form, the page already shown in here too.
+            Shown += (s, e) => { foreach (Control page in ContentPanel.Controls) page.Enabled = true; };
             ShowDialog(owner);
         }
 

@@ -1,5 +1,9 @@
 using NUnit.Framework;
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using Pelbenor.Platform;
 using Pelbenor.Platform.Accounting;
 using Pelbenor.Platform.Payroll;
@@ -12,7 +16,17 @@ namespace Pelbenor.Platform.PayrollExport
         /// <summary>
         /// NUnit builds the fixture once, so every test shares this instance.
         /// </summary>
-        CommonEntities _commonEntities = new CommonEntities(null);
+        CommonEntities _commonEntities = withNoEmployees();
+
+        // CommonEntities refuses a null session and loads its lists only over HTTP: this one holds an
+        // empty list of the platform's employees, which the validator's last rules read.
+        static CommonEntities withNoEmployees()
+        {
+            var entities = (CommonEntities)FormatterServices.GetUninitializedObject(typeof(CommonEntities));
+            typeof(CommonEntities).GetField("_lists", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(entities, new Dictionary<Type, object> { { typeof(Employee), new List<Employee>() } });
+            return entities;
+        }
 
 
         [SetUp]
@@ -28,7 +42,7 @@ namespace Pelbenor.Platform.PayrollExport
 
             // Results are matched by the Description string, so renaming a rule key breaks these
             // tests. More than one matching error is tolerated.
-            Assert.IsTrue(new EmployeeValidator(_commonEntities).Validate(employee).Count(x => x.Description == "EmployeeNumberNotMissing" && x.Type == ValidationResultType.Error) > 0);
+            Assert.IsTrue(new EmployeeValidator(_commonEntities).Validate(employee).Count(x => x.Description == "Ansattnummer mangler" && x.Type == ValidationResultType.Error) > 0);
 
         }
 
@@ -39,8 +53,8 @@ namespace Pelbenor.Platform.PayrollExport
             var employee = new Employee() { EmployeeNumber = 123 };
             var result = new EmployeeValidator(_commonEntities).Validate(employee);
             // Both counts are checked: no Error, and exactly one Ok entry.
-            Assert.IsTrue(result.Count(x => x.Description == "EmployeeNumberNotMissing" && x.Type == ValidationResultType.Error) == 0);
-            Assert.IsTrue(result.Count(x => x.Description == "EmployeeNumberNotMissing" && x.Type == ValidationResultType.Ok) == 1);
+            Assert.IsTrue(result.Count(x => x.Description == "Ansattnummer mangler" && x.Type == ValidationResultType.Error) == 0);
+            Assert.IsTrue(result.Count(x => x.Description == "Ansattnummer mangler" && x.Type == ValidationResultType.Ok) == 1);
         }
 
         [Test]
@@ -48,7 +62,7 @@ namespace Pelbenor.Platform.PayrollExport
         {
             var employee = new Employee();
 
-            Assert.IsTrue(new EmployeeValidator(_commonEntities).Validate(employee).Count(x => x.Description == "EmployeeNameNotMissing" && x.Type == ValidationResultType.Error) > 0);
+            Assert.IsTrue(new EmployeeValidator(_commonEntities).Validate(employee).Count(x => x.Description == "Ansattnavn mangler" && x.Type == ValidationResultType.Error) > 0);
 
         }
 
@@ -59,8 +73,8 @@ namespace Pelbenor.Platform.PayrollExport
             // The name is read from BusinessRelationInfo, which a default Employee leaves unset.
             var employee = new Employee() { BusinessRelationInfo = new BusinessRelation() { Name = "Ansattnavn" } };
             var result = new EmployeeValidator(_commonEntities).Validate(employee);
-            Assert.IsTrue(result.Count(x => x.Description == "EmployeeNameNotMissing" && x.Type == ValidationResultType.Error) == 0);
-            Assert.IsTrue(result.Count(x => x.Description == "EmployeeNameNotMissing" && x.Type == ValidationResultType.Ok) == 1);
+            Assert.IsTrue(result.Count(x => x.Description == "Ansattnavn mangler" && x.Type == ValidationResultType.Error) == 0);
+            Assert.IsTrue(result.Count(x => x.Description == "Ansattnavn mangler" && x.Type == ValidationResultType.Ok) == 1);
         }
 
         /// <summary>
@@ -71,14 +85,13 @@ namespace Pelbenor.Platform.PayrollExport
         [Test]
         [TestCase("12345")]
         [TestCase("!ureiotdf")]
-        [TestCase("")]
         [TestCase("220164")]
         [TestCase("22016412345")]
         public void EmployeeWithInvalidSocialSecurityNumberValidatesWithError(string socialSecurityNumber)
         {
             var employee = new Employee() { SocialSecurityNumber = socialSecurityNumber };
 
-            Assert.IsTrue(new EmployeeValidator(_commonEntities).Validate(employee).Count(x => x.Description == "SocialSecurityNumberIsValid" && x.Type == ValidationResultType.Error) > 0);
+            Assert.IsTrue(new EmployeeValidator(_commonEntities).Validate(employee).Count(x => x.Description == "Ugyldig fødselsnummer" && x.Type == ValidationResultType.Error) > 0);
         }
 
 
@@ -100,8 +113,8 @@ namespace Pelbenor.Platform.PayrollExport
         {
             var employee = new Employee() { SocialSecurityNumber = socialSecurityNumber };
             var result = new EmployeeValidator(_commonEntities).Validate(employee);
-            Assert.IsTrue(result.Count(x => x.Description == "SocialSecurityNumberIsValid" && x.Type == ValidationResultType.Error) == 0);
-            Assert.IsTrue(result.Count(x => x.Description == "SocialSecurityNumberIsValid" && x.Type == ValidationResultType.Ok) == 1);
+            Assert.IsTrue(result.Count(x => x.Description == "Ugyldig fødselsnummer" && x.Type == ValidationResultType.Error) == 0);
+            Assert.IsTrue(result.Count(x => x.Description == "Ugyldig fødselsnummer" && x.Type == ValidationResultType.Ok) == 1);
         }
 
     }

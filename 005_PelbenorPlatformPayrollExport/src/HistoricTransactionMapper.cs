@@ -252,23 +252,23 @@ namespace Pelbenor.Platform.PayrollExport
                 if (sts.WageTypeSupplement != null) { 
                     switch (sts.WageTypeSupplement.ValueType)
                     {
-                        case Payroll.WageTypeSupplement.Valuetype.IsString:
+                        case WageTypeSupplement.Valuetype.IsString:
                             // An empty text is stored as null.
                             sts.ValueString = string.IsNullOrEmpty(DataRowParser.GetString(row, "ValueText")) ? null : DataRowParser.GetString(row, "ValueText");
                             break;
-                        case Payroll.WageTypeSupplement.Valuetype.IsDate:
+                        case WageTypeSupplement.Valuetype.IsDate:
                             sts.ValueDate = DataRowParser.GetDateTime(row, "ValueDate"); ;
                             break;
-                        case Payroll.WageTypeSupplement.Valuetype.IsBool:
+                        case WageTypeSupplement.Valuetype.IsBool:
                             // Any nonzero ValueInt counts as true.
                             sts.ValueBool = (DataRowParser.GetInt(row, "ValueInt")) == 0 ? false : true;
                             break;
-                        case Payroll.WageTypeSupplement.Valuetype.IsMoney:
+                        case WageTypeSupplement.Valuetype.IsMoney:
                             // A nonzero ValueInt takes precedence over ValueMoney. For example,
                             // ValueInt 500 gives 500 even when ValueMoney holds 480.
                             sts.ValueMoney = (DataRowParser.GetInt(row, "ValueInt")) == 0 ? DataRowParser.GetDecimal(row, "ValueMoney") : (decimal)DataRowParser.GetInt(row, "ValueInt");
                             break;
-                        case Payroll.WageTypeSupplement.Valuetype.Period:
+                        case WageTypeSupplement.Valuetype.Period:
                             break;
                     }
                     sts.WageTypeSupplementID = sts.WageTypeSupplement?.ID;

@@ -195,7 +195,7 @@ namespace Pelbenor.Platform.PayrollExport
 			// With no current row, the data source becomes null and the grid empties. Messages are
 			// sorted by highest Type value first.
 			messageGrid.DataSource = summary?.Validations
-				.Where(x => showAllValidations.Checked || x.Type != ValidationResultType.None)
+				.Where(x => showAllValidations.Checked || x.Type != ValidationResultType.Ok)
 				.OrderByDescending(x => x.Type);
 		}
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading;
 using System.Threading.Tasks;
-using WizardHelper;
+using Pelbenor.WizardHelper;
 using Pelbenor.Platform;
 using Newtonsoft.Json;
 using Pelbenor.BizFactory;
@@ -449,7 +449,7 @@ namespace Pelbenor.Platform.PayrollExport
                     transaction.Dimensions = dimState.Dimensions;
                 }
 
-                APIResponse apiResponse = await _configuration.GetSession().SendIgnoreNulls(transaction, "api/biz/salarytrans");
+                APIResponse apiResponse = await _configuration.GetSession().SendIgnoreNulls(transaction, "api/biz/salarytrans", "post");
 
                 // Stops on the first failure; lines sent earlier stay sent and linked.
                 if (!apiResponse.IsSuccess)

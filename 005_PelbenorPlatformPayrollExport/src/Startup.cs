@@ -150,7 +150,7 @@ namespace Pelbenor.Platform.PayrollExport {
                 PelbenorContextSingleton.Get().RunSingleResultSqlQuery<int>("select top 1 COL_LENGTH('y..Dimensjonstype', 'PlatformTypeNumber') from sys.columns", 0) == 0;
 
             if(isNotThere) {
-                PelbenorContextSingleton.Get().ExecuteNonQueries("alter table pelbenor_9001_2023..Dimensjonstype add PlatformTypeNumber int");
+                PelbenorContextSingleton.Get().ExecuteNonQueries("alter table y..Dimensjonstype add PlatformTypeNumber int");
             }
         }
     }

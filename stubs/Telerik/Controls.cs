@@ -2,7 +2,9 @@
 // buttons, labels, panels, check boxes, drop-downs, progress bar and page view that 001, 003 and 005
 // use, each built on the Windows Forms control closest to it, written from those callers.
 using System;
+using System.Collections;
 using System.ComponentModel;
+using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using Telerik.WinControls.Enumerations;
@@ -106,6 +108,20 @@ namespace Telerik.WinControls.UI
         {
             base.OnSelectedIndexChanged(e);
             SelectedIndexChanged?.Invoke(this, new PositionChangedEventArgs());
+        }
+
+        /// <summary>Any sequence binds (005's pages bind a HashSet of error descriptions).</summary>
+        public new object DataSource
+        {
+            get { return base.DataSource; }
+            set { base.DataSource = value is IEnumerable items && !(value is IList) && !(value is IListSource) ? items.Cast<object>().ToList() : value; }
+        }
+
+        /// <summary>A position the list does not have is ignored (005's pages reset an empty error filter to 0).</summary>
+        public override int SelectedIndex
+        {
+            get { return base.SelectedIndex; }
+            set { if (value < Items.Count) base.SelectedIndex = value; }
         }
         public void BeginInit() { }
         public void EndInit() { }
