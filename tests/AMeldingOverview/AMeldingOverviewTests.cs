@@ -42,7 +42,8 @@ namespace Tests.AMeldingOverview
         public void Close()
         {
             foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                f.Close();
+                f.Dispose();
+            Application.DoEvents();
             Environment.SetEnvironmentVariable("ALTINN_FOLDER", null);
             Environment.SetEnvironmentVariable("ALTINN_DELAY_SECONDS", null);
         }

@@ -236,9 +236,11 @@ namespace Tests.PayrollExport
             var seen = new List<string>();
             bool wentBack = false;
             var timer = new Timer { Interval = 300 };
+            var deadline = DateTime.Now.AddMinutes(2);
             timer.Tick += (s, e) =>
             {
-                var wizard = Application.OpenForms.OfType<DefaultWizardForm>().FirstOrDefault();
+                var wizard = Application.OpenForms.OfType<DefaultWizardForm>().LastOrDefault(f => f.Visible);
+                if (wizard != null && DateTime.Now > deadline) { timer.Stop(); wizard.Close(); return; } // fails below instead of hanging
                 var next = wizard?.Controls.Find("NextButton", true).Single();
                 var close = wizard?.Controls.Find("CloseButton", true).Single();
                 if (wizard == null || !close.Enabled) return; // a page is loading
