@@ -54,12 +54,20 @@ namespace Tests.Platform
                 Assert.AreEqual("Test", session.EndPointDisplayName);
             }
 
-            var wrongClient = Assert.ThrowsAsync<Exception>(() => PlatformSession.StartNew(_server.WriteSettings("someone-else")));
+            var wrongClient = await Failure(() => PlatformSession.StartNew(_server.WriteSettings("someone-else")));
             StringAssert.Contains("invalid_client", wrongClient.Message);
 
             _server.Dispose();
-            var stopped = Assert.ThrowsAsync<Exception>(() => PlatformSession.StartNew(settings));
+            var stopped = await Failure(() => PlatformSession.StartNew(settings));
             StringAssert.StartsWith("Kunne ikke hente påloggingsinformasjon for endepunkt Test", stopped.Message);
+        }
+
+        // Assert.ThrowsAsync can't run inside an async test on the STA thread.
+        private static async Task<Exception> Failure(Func<Task> call)
+        {
+            try { await call(); } catch (Exception ex) { return ex; }
+            Assert.Fail("No exception");
+            return null;
         }
 
         [Test]
