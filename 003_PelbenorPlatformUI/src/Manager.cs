@@ -166,7 +166,7 @@ namespace Pelbenor.Platform.UI
                     throw new ArgumentNullException("Transformer not set (null)");
                 }
 
-                var settings = PlatformSettings.Load();
+                var settings = PlatformSettings.Load(SettingsName);
 
                 if (string.IsNullOrEmpty(settings.CompanyKey))
                 {

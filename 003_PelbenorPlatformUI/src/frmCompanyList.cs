@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Telerik.WinControls.UI;
 using Pelbenor.BizFactory;
 using Pelbenor.Common.HelpLib;
-using Pelbenor.gRPC.WebClient;
 using Pelbenor.Platform.Models;
 using Pelbenor.Platform.UI.Properties;
 using Pelbenor.WizardHelper;

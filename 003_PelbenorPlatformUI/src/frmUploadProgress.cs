@@ -94,7 +94,7 @@ namespace Pelbenor.Platform.UI
         });
 
     }
-    public void UpdateProgress(int? progress, string currentWork, PlatformAPILogElement logElement)
+    public void UpdateProgress(int? progress, string currentWork, PlatformAPILogElement logElement = null)
     {
       UIUtils.InvokeIfRequired(this, () =>
         {
