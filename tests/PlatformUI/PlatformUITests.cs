@@ -91,7 +91,7 @@ namespace Tests.PlatformUI
                 }
                 if (queue.Count > 0 && queue.Peek()())
                     queue.Dequeue();
-                if (queue.Count > 0 && clock.Elapsed.TotalSeconds > 60)
+                if (clock.Elapsed.TotalSeconds > 60)
                     foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).Reverse().ToList())
                         if (form.Modal) form.DialogResult = DialogResult.Cancel; else form.Close();
             };
@@ -108,11 +108,11 @@ namespace Tests.PlatformUI
             return true;
         }
 
-        private static bool WizardDone(string finalText, List<string> texts)
+        private static bool WizardDone(List<string> texts, params string[] endings)
         {
             var wizard = Open<DefaultWizardForm>();
             var label = wizard?.Controls.Find("lblCurrentWork", true).FirstOrDefault();
-            if (label == null || !label.Text.StartsWith(finalText))
+            if (label == null || !endings.Any(label.Text.StartsWith))
                 return false;
             texts?.Add(label.Text);
             Later(() => ((Button)wizard.Controls.Find("CloseButton", true)[0]).PerformClick());
@@ -165,7 +165,7 @@ namespace Tests.PlatformUI
             Play(() => WizardPage("Koble dimensjonene", null),
                  () => WizardPage("Velg hvilke register", () => Open<DefaultWizardForm>().Controls.Find("flowPanel", true)[0].Controls.OfType<CheckBox>().ToList().ForEach(c => c.Checked = true)),
                  () => WizardPage("Velg modus", null),
-                 () => WizardDone("Opplasting fullført", null));
+                 () => WizardDone(null, "Opplasting fullført"));
 
             Assert.AreEqual(0, PlatformUpload.Run(new string[0]));
 
@@ -180,7 +180,7 @@ namespace Tests.PlatformUI
             Post(new { EmployeeNumber = 1, SocialSecurityNumber = "01017012345", BusinessRelationInfo = new { Name = "Ola Nordmann", DefaultEmail = new { EmailAddress = "ola@example.com" } } }, "api/biz/employees");
             Post(new { EmployeeNumber = 2, SocialSecurityNumber = "02028012345", BusinessRelationInfo = new { Name = "Kari Nordmann" } }, "api/biz/employees");
             var finished = new List<string>();
-            Func<bool>[] run = { () => WizardPage("Velg modus ved import", null), () => WizardDone("", finished) };
+            Func<bool>[] run = { () => WizardPage("Velg modus ved import", null), () => WizardDone(finished, "Import fullført", "Fullført") };
 
             Play(run);
             PlatformImport.Run(new string[0]);
