@@ -80,20 +80,26 @@ namespace Tests.PlatformUI
         {
             var queue = new Queue<Func<bool>>(steps);
             var clock = Stopwatch.StartNew();
+            _timer?.Dispose();
             _timer = new System.Windows.Forms.Timer { Interval = 250 };
             _timer.Tick += (s, e) =>
             {
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                var boxes = Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList();
+                foreach (var box in boxes)
                 {
                     _captions.Add(box.Text);
                     TestContext.WriteLine(box.Text + ": " + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(box));
                     box.DialogResult = DialogResult.Yes;
                 }
-                if (queue.Count > 0 && queue.Peek()())
+                // A step acts only once the answered boxes have closed, never from inside their modal loops.
+                if (boxes.Count == 0 && queue.Count > 0 && queue.Peek()())
                     queue.Dequeue();
                 if (clock.Elapsed.TotalSeconds > 60)
                     foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).Reverse().ToList())
+                    {
+                        TestContext.WriteLine("Timed out at: " + form.GetType().Name + " " + string.Join(" | ", All(form).OfType<Label>().Select(l => l.Text)));
                         if (form.Modal) form.DialogResult = DialogResult.Cancel; else form.Close();
+                    }
             };
             _timer.Start();
         }
@@ -137,7 +143,7 @@ namespace Tests.PlatformUI
                 {
                     if (!_captions.Contains("Ferdig")) return false;
                     log = Field<BindingList<PlatformAPILogElement>>(Open<frmUpload>(), "_log");
-                    Open<frmUpload>().Close();
+                    Later(() => Open<frmUpload>().Close());
                     return true;
                 });
 

@@ -112,12 +112,15 @@ namespace Pelbenor.Platform.UI.WizardStuff
                     importCount += entities.Count;
                     // StartNew runs ImportToV3 on a worker task, and Unwrap yields the task of the
                     // import's own result.
-                    var result = await Task.Factory.StartNew(() => importHandler.ImportToV3(entities, _wizSelections.Session, _cancelSrc.Token, new Progress<ImportProgressData>((p) =>
+                    // The progress is made here on the window's thread, so its reports reach the window in
+                    // order and before the finish text.
+                    var progress = new Progress<ImportProgressData>((p) =>
                     {
                         // The handler's 1-based position is passed on. The first handler gives 1,
                         // the second gives 2.
                         ImportProgressChanged(p, _wizSelections.ImportHandlers.IndexOf(importHandler) + 1);
-                    }))).Unwrap();
+                    });
+                    var result = await Task.Factory.StartNew(() => importHandler.ImportToV3(entities, _wizSelections.Session, _cancelSrc.Token, progress)).Unwrap();
                     result.ThrowIfNoSuccess();
                 }
                 // The zero check comes first, so a cancelled run that fetched nothing reports
