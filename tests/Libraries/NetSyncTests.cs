@@ -1,6 +1,9 @@
 using NUnit.Framework;
 using Pelbenor.BizFactory;
+using Pelbenor.Mapping.Data;
 using Pelbenor.NetSync;
+using Pelbenor.NetSync.NonContext;
+using Pelbenor.NumberSeries;
 
 namespace Tests.Libraries
 {
@@ -47,6 +50,34 @@ namespace Tests.Libraries
             first.Dispose();
             using (new TaskLockSlim(SyncLockType.LOCK_FAKT, "fakturering", 200))
                 Assert.AreEqual(1, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..NettSync", -1));
+            Assert.AreEqual(0, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..NettSync", -1));
+        }
+
+        [Test]
+        public void SyncLock_SecondOfATypeIsRefusedWhileHeld_ArchiveLinkLockNumbersANewKeyFromTheSeries()
+        {
+            var held = new SyncLock(SyncLockType.LOCK_DOKUMENT, "dokument");
+            var ex = Assert.Throws<NetSyncException>(() => new SyncLock(SyncLockType.LOCK_DOKUMENT, "dokument"));
+            StringAssert.Contains("holdes av tester", ex.Message);
+            held.ReleaseLock();
+            using (new SyncLock(SyncLockType.LOCK_DOKUMENT, "dokument"))
+                Assert.AreEqual(1, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..NettSync", -1));
+            Assert.AreEqual(0, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..NettSync", -1));
+
+            Assert.IsTrue(PelbenorContextSingleton.Get().ExecuteNonQueries("INSERT INTO c..NrSerie (ID, Navn, Neste, Laveste, Hoyeste) VALUES (2, 'Arkivkode', 500, 1, 9999)"));
+            var con = new V3SharedConnection();
+            using (var links = new ArchiveLinkLock(con, LinkType.Kunde, 77, "Arkivkode", "tester", 1))
+            {
+                links.AddLink(12, LinkType.Document);
+                links.CommitChanges();
+            }
+            Assert.AreEqual(501, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT Neste FROM c..NrSerie", -1));
+            var repo = new ArchiveLinkRepository(con);
+            Assert.AreEqual(500, repo.GetByForeignKey(77, LinkType.Kunde).ArchiveCode);
+            Assert.AreEqual(500, repo.GetByForeignKey(12, LinkType.Document).ArchiveCode);
+            using (var again = new ArchiveLinkLock(con, LinkType.Kunde, 77, "Arkivkode", "tester", 1))
+                again.CommitChanges();
+            Assert.AreEqual(2, repo.GetAllByForeignKey(77, LinkType.Kunde).Count, "a known key keeps its code and adds nothing");
             Assert.AreEqual(0, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..NettSync", -1));
         }
 
