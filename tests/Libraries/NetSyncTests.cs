@@ -58,7 +58,7 @@ namespace Tests.Libraries
         {
             var held = new SyncLock(SyncLockType.LOCK_DOKUMENT, "dokument");
             var ex = Assert.Throws<NetSyncException>(() => new SyncLock(SyncLockType.LOCK_DOKUMENT, "dokument"));
-            StringAssert.Contains("holdes av tester", ex.Message);
+            StringAssert.Contains("dokument er i bruk av en annen bruker", ex.Message);
             held.ReleaseLock();
             using (new SyncLock(SyncLockType.LOCK_DOKUMENT, "dokument"))
                 Assert.AreEqual(1, PelbenorContextSingleton.Get().RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..NettSync", -1));
