@@ -50,7 +50,7 @@ namespace Tests.Platform
             throw new DirectoryNotFoundException("Repository root not found above " + TestContext.CurrentContext.TestDirectory);
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -62,6 +62,20 @@ namespace Tests.Platform
             StringAssert.StartsWith("Kunne ikke hente påloggingsinformasjon for endepunkt Test", stopped.Message);
         }
 
+        [Test]
+        public async Task StartNew_WithoutCertificate_SignsInThroughTheBrowser_AndListsTheCompanies()
+        {
+            Environment.SetEnvironmentVariable("BROWSER", PlatformServerProcess.Repo("stubs/browser.sh"));
+            var settings = _server.WriteSettings();
+            settings.CertificateFilePath = null;
+            settings.ListenPorts = PlatformServerProcess.FreePort().ToString();
+            using (var session = await PlatformSession.StartNew(settings))
+            {
+                var companies = await session.GetCompanies();
+                Assert.AreEqual("Testfirma", companies.Single(c => c.Key == PlatformServerProcess.CompanyKey).Name);
+            }
+        }
+
         // Assert.ThrowsAsync can't run inside an async test on the STA thread.
         private static async Task<Exception> Failure(Func<Task> call)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
@@ -65,7 +66,15 @@ namespace Pelbenor.OAuth2
             {
                 listener.Prefixes.Add(redirectUri);
                 listener.Start();
-                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                try
+                {
+                    Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                }
+                catch (Win32Exception)
+                {
+                    // Mono can't shell-start an address; the desktop's opener starts the user's browser.
+                    Process.Start("xdg-open", url);
+                }
                 var answer = listener.GetContextAsync();
                 if (await Task.WhenAny(answer, Task.Delay(TimeSpan.FromMinutes(5))) != answer)
                 {
