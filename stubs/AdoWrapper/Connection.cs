@@ -136,7 +136,10 @@ namespace AdoWrapper
             (@"\bGETDATE\s*\(\s*\)", (c, g) => "datetime('now','localtime')"),
             (@"\bCAST\s*\(((?:[^()]|\([^()]*\))*?)\s+AS\s+DATE\s*\)", (c, g) => "date(" + g[1] + ")"),
             (@"\bWITH\s*\(\s*NOLOCK\s*\)", (c, g) => ""),
-            (@"\bCOLLATE\s+(?!NOCASE\b)\w+", (c, g) => ""),                                  // SQLite's own NOCASE stays (schema.sql)
+            (@"\bCOLLATE\s+\w+", (c, g) => ""),
+            // SQL Server's default collation compares text without case: so do the text columns of each table created or added to
+            (@"(?<=^\s*(?:CREATE|ALTER)\s+TABLE\b[\s\S]*(?:[(,]|\bADD)\s*(?:""[^""]*""|\w+)\s+)(?:N?(?:VAR)?CHAR|N?TEXT)\b(?:\s*\(\s*\d+\s*\))?",
+                (c, g) => g[0] + " COLLATE NOCASE"),
             // OUTER APPLY (select top 1 cols FROM T x where ...) a -> LEFT JOIN T a ON a.rowid = (first matching row)
             // (only the selected columns are exposed, as with APPLY)
             (@"\bOUTER\s+APPLY\s*\(\s*SELECT\s+TOP\s*\(?\s*1\s*\)?\s+([\w.,\s]+?)\s+FROM\s+((?:""?\w+""?\.)?""?\w+""?)\s+(\w+)\s+(WHERE\s[^()]*?)\)\s*(\w+)",

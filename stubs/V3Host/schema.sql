@@ -2,8 +2,8 @@
 -- the add-ons own: a (uniadmin), m (utool), c (the client), y (the client year).
 CREATE TABLE IF NOT EXISTS a..Client (ClientNumber INTEGER PRIMARY KEY, Name TEXT, WebCompanyKey TEXT);
 CREATE TABLE IF NOT EXISTS a..OnlineSyncClients (id INTEGER PRIMARY KEY AUTOINCREMENT, ClientNumber INTEGER, ClientYear INTEGER, ApiKey TEXT, License TEXT, CS TEXT, Prefix TEXT, ServiceModel INTEGER, Autosync INTEGER, LastSync DATETIME, WebName TEXT);
-CREATE TABLE IF NOT EXISTS a..PelbenorSettings (Section TEXT COLLATE NOCASE, SettingKey TEXT COLLATE NOCASE, UserId INTEGER, TextData TEXT);
-CREATE TABLE IF NOT EXISTS c..PelbenorSettings (Section TEXT COLLATE NOCASE, SettingKey TEXT COLLATE NOCASE, UserId INTEGER, TextData TEXT);
+CREATE TABLE IF NOT EXISTS a..PelbenorSettings (Section TEXT, SettingKey TEXT, UserId INTEGER, TextData TEXT);
+CREATE TABLE IF NOT EXISTS c..PelbenorSettings (Section TEXT, SettingKey TEXT, UserId INTEGER, TextData TEXT);
 -- 007 automation: the task log, the import settings, and the tables of the host components the tasks use.
 CREATE TABLE IF NOT EXISTS c..AutomationLog (ID INTEGER PRIMARY KEY AUTOINCREMENT, TaskKey TEXT, Date DATETIME, LogType INTEGER, Message TEXT, ItemID INTEGER, Source TEXT, UserName TEXT);
 CREATE TABLE IF NOT EXISTS c..ImportFTPSettings (ID INTEGER PRIMARY KEY AUTOINCREMENT, Description TEXT, Address TEXT, Port INTEGER, UserName TEXT, Password TEXT, RemoteFolder TEXT, LocalPath TEXT, IsActive INTEGER);
@@ -20,7 +20,7 @@ CREATE TABLE IF NOT EXISTS y..LN_Aga (ID INTEGER PRIMARY KEY AUTOINCREMENT, Batc
 CREATE TABLE IF NOT EXISTS y..LN_TransBatch (ID INTEGER PRIMARY KEY, DatePay DATETIME, FinanceTax NUMERIC, Status INTEGER, AgaRounded INTEGER);
 CREATE TABLE IF NOT EXISTS y..LN_Trans (ID INTEGER PRIMARY KEY AUTOINCREMENT, BatchID INTEGER, EmpNo INTEGER, EmploymentID INTEGER, TransType TEXT, Total NUMERIC, dim1 INTEGER, dim2 INTEGER, dim3 INTEGER, dim4 INTEGER, dim5 INTEGER, dim6 INTEGER, dim7 INTEGER, dim8 INTEGER, dim9 INTEGER, dim10 INTEGER);
 CREATE TABLE IF NOT EXISTS y..LN_TransType (ID TEXT PRIMARY KEY, EDAGGF_Code TEXT, SkAvgRegel INTEGER, Grl_Aga INTEGER);
-CREATE TABLE IF NOT EXISTS y..LN_GFDirective (GFCode TEXT COLLATE NOCASE, EDAGType TEXT COLLATE NOCASE);
+CREATE TABLE IF NOT EXISTS y..LN_GFDirective (GFCode TEXT, EDAGType TEXT);
 CREATE TABLE IF NOT EXISTS y..LN_EmployeeDetails (ID INTEGER PRIMARY KEY, EmpNo INTEGER, OrgNo TEXT);
 CREATE TABLE IF NOT EXISTS c..LN_Employment (ID INTEGER PRIMARY KEY, EmpNo INTEGER, OrgNo TEXT, StartDate DATETIME, EndDate DATETIME);
 CREATE TABLE IF NOT EXISTS c..LN_Localization (ID INTEGER PRIMARY KEY, OrgNo TEXT, MunicipalNo TEXT);
@@ -29,8 +29,8 @@ CREATE TABLE IF NOT EXISTS y..Bedrift (Navn TEXT, PostNr TEXT);
 CREATE TABLE IF NOT EXISTS m..Kommune (KommuneNr TEXT, KommuneNavn TEXT);
 CREATE TABLE IF NOT EXISTS m..Postnummer (Postnummer TEXT, KommuneNr TEXT);
 -- 015/016: edit locks, number series, archive links, and the tables whose highest numbers SeriesValiation reads.
-CREATE TABLE IF NOT EXISTS c..SyncUser (FKey INTEGER, Register TEXT COLLATE NOCASE, UserId INTEGER, UserName TEXT, Workstation TEXT, Stamp DATETIME, PRIMARY KEY (FKey, Register));
-CREATE TABLE IF NOT EXISTS c..NrSerie (ID INTEGER PRIMARY KEY, Navn TEXT COLLATE NOCASE, Beskrivelse TEXT, Neste INTEGER, Start INTEGER, GruppeID INTEGER, RegisterID INTEGER, OppgaveID INTEGER, StandardSerie INTEGER, Laveste INTEGER, Hoyeste INTEGER);
+CREATE TABLE IF NOT EXISTS c..SyncUser (FKey INTEGER, Register TEXT, UserId INTEGER, UserName TEXT, Workstation TEXT, Stamp DATETIME, PRIMARY KEY (FKey, Register));
+CREATE TABLE IF NOT EXISTS c..NrSerie (ID INTEGER PRIMARY KEY, Navn TEXT, Beskrivelse TEXT, Neste INTEGER, Start INTEGER, GruppeID INTEGER, RegisterID INTEGER, OppgaveID INTEGER, StandardSerie INTEGER, Laveste INTEGER, Hoyeste INTEGER);
 CREATE TABLE IF NOT EXISTS c..ArchiveCodeLink (ID INTEGER PRIMARY KEY, Type INTEGER, ForeignKey INTEGER, ArchiveCode INTEGER, ClientYear INTEGER);
 CREATE TABLE IF NOT EXISTS c..PostPost (PPRef INTEGER);
 CREATE TABLE IF NOT EXISTS c..Leveringslinje (PickID INTEGER);
@@ -41,7 +41,7 @@ CREATE TABLE IF NOT EXISTS c..VARELNINNKJOP (PlukkID INTEGER);
 CREATE TABLE IF NOT EXISTS c..External_InvoiceChangesLog (CommitSessionID INTEGER);
 -- Host components pelbenorSyncLib.pelbenorSync (one row per active net-sync lock) and pelbenorSyncLib.uInsertLock (one row per table locked for insert).
 CREATE TABLE IF NOT EXISTS c..NettSync (ID INTEGER PRIMARY KEY AUTOINCREMENT, LockType INTEGER, LockKey TEXT, Description TEXT, UserName TEXT, Stamp DATETIME);
-CREATE TABLE IF NOT EXISTS c..InsertLock (TableName TEXT COLLATE NOCASE PRIMARY KEY, UserName TEXT, Stamp DATETIME);
+CREATE TABLE IF NOT EXISTS c..InsertLock (TableName TEXT PRIMARY KEY, UserName TEXT, Stamp DATETIME);
 -- 010 blobs: documents, reports and report templates.
 CREATE TABLE IF NOT EXISTS c..Dok (ID INTEGER PRIMARY KEY, BinData BLOB);
 CREATE TABLE IF NOT EXISTS a..Rep_Report (ID INTEGER PRIMARY KEY, FileBlob BLOB);
@@ -130,7 +130,7 @@ IF COL_LENGTH('y..Bedrift', 'Arstall') IS NULL ALTER TABLE y..Bedrift ADD Arstal
 -- number of a y..NrSerie series), the VAT codes of uf_transLib.uf_vatCalc (Salg 1 = sales code, 0 = order code), invoicing
 -- accounts, status texts, customers, articles, orders and their lines.
 IF COL_LENGTH('y..Trans', 'Dato') IS NULL ALTER TABLE y..Trans ADD Dato DATETIME; IF COL_LENGTH('y..Trans', 'Periode') IS NULL ALTER TABLE y..Trans ADD Periode INT; IF COL_LENGTH('y..Trans', 'Kontonr') IS NULL ALTER TABLE y..Trans ADD Kontonr INT; IF COL_LENGTH('y..Trans', 'Momskode') IS NULL ALTER TABLE y..Trans ADD Momskode INT; IF COL_LENGTH('y..Trans', 'Tekst') IS NULL ALTER TABLE y..Trans ADD Tekst TEXT; IF COL_LENGTH('y..Trans', 'Belop') IS NULL ALTER TABLE y..Trans ADD Belop NUMERIC; IF COL_LENGTH('y..Trans', 'Signatur') IS NULL ALTER TABLE y..Trans ADD Signatur TEXT;
-CREATE TABLE IF NOT EXISTS y..NrSerie (ID INT PRIMARY KEY, Navn TEXT COLLATE NOCASE, Beskrivelse TEXT, Neste INT);
+CREATE TABLE IF NOT EXISTS y..NrSerie (ID INT PRIMARY KEY, Navn TEXT, Beskrivelse TEXT, Neste INT);
 CREATE TABLE IF NOT EXISTS y..System_Faktura (StdKontoAvgPlSalg INT, StdKontoAvgFrittSalg INT);
 CREATE TABLE IF NOT EXISTS y..MvaKode (ID INT, Navn TEXT, InklMva INT, Prosent NUMERIC, Momskode INT, Kontotype INT, Salg INT);
 CREATE TABLE IF NOT EXISTS c..Status (ID INT PRIMARY KEY, Beskrivelse TEXT, Kategori INT, ShortStatus INT);
