@@ -110,5 +110,21 @@ namespace Tests.Sales
             Assert.AreEqual($"{productID} {_accountID} {_vatID} 6 100 125", $"{web.Items[1].ProductID} {web.Items[1].AccountID} {web.Items[1].VatTypeID} {web.Items[1].NumberOfItems:0} {web.Items[1].PriceExVat:0} {web.Items[1].PriceIncVat:0}");
             Assert.AreEqual(web.ID, Link("Ordre", "500"));
         }
+
+        [Test]
+        public async Task OrderWithASentProduct_FindsTheProductsLink_WithoutAddingAnother()
+        {
+            Sql("INSERT INTO c..VARER (Varenr, Varenavn1, Pris1, Kontonr_avgpliktig, Enhet, ArticleType, Momsind, Status) VALUES ('A100', 'Lisens', 100, 3000, 'stk', 0, 1, 0)");
+            Sql("INSERT INTO c..ORDRE (Ordrenr, Kundenr, KundeNavn, Status, Ordredato) VALUES (500, 10001, 'Kunde AS', 110200, '2024-03-01')");
+            Sql("INSERT INTO c..VARELNORDRE (ID, Ordrenr, Varenr, Varetekst, Antall, Pris, Kontonr, Momskode, Komp_level) VALUES (1, 500, 'A100', 'Lisens', 6, 100, 3000, 1, 0)");
+            await Post(new { CustomerNumber = 10001, IsPrivate = false, Info = new { Name = "Kunde AS" } }, "api/biz/customers");
+            var products = new ProductTransformer();
+            await new EntitySender().SendToPlatform(_session, await products.LoadFromV3(null, _session), products, CancellationToken.None);
+
+            var orders = new OrderTransformer();
+            await new EntitySender().SendToPlatform(_session, await orders.LoadFromV3(new List<string> { "500" }, _session), orders, CancellationToken.None);
+
+            Assert.AreEqual(1, Ctx.RunSingleResultSqlQuery("SELECT COUNT(*) FROM c..PlatformEntityLink WHERE LocalStringID = 'A100'", 0));
+        }
     }
 }
