@@ -167,14 +167,42 @@ namespace Tests.PayrollImport
             ((Button)_form.Controls.Find("btnImport", true).Single()).PerformClick();
             Assert.AreEqual(5300, Convert.ToInt32(Rows("SELECT Kontonr FROM y..Trans WHERE Belop > 0").Rows[0][0]));
 
-            var mapView = new frmMapView(_session);
-            mapView.Show();
-            AnswerDialogs(d => { d.Controls.OfType<ListBox>().SingleOrDefault()?.SetSelected(1, true); return d.Controls.OfType<ListBox>().Any() ? DialogResult.OK : DialogResult.Yes; });
-            Call(mapView, "EditData_Click", 0);
-            Assert.AreEqual("5310 5330", string.Join(" ", Rows("SELECT OrgAccount, MapAccount FROM c..TransImportAccoutMap").Rows[0].ItemArray));
-            Call(mapView, "DeleteData_Click", 0);
-            Assert.AreEqual(0, Rows("SELECT * FROM c..TransImportAccoutMap").Rows.Count);
-            mapView.Dispose();
+            string headers = null, edited = null;
+            int left = -1;
+            bool played = false;
+            AnswerDialogs(d =>
+            {
+                if (d is frmMapView mapView)
+                {
+                    // "Konto kobling" is modal: the user edits and deletes in it, then presses "Lukk".
+                    if (!played)
+                        SynchronizationContext.Current.Post(_ =>
+                        {
+                            try
+                            {
+                                var columns = ((RadGridView)mapView.Controls.Find("RadGridViewMap", true).Single()).Columns;
+                                headers = columns["OrgAccount"].HeaderText + ", " + columns["MapAccount"].HeaderText;
+                                Call(mapView, "EditData_Click", 0);
+                                edited = string.Join(" ", Rows("SELECT OrgAccount, MapAccount FROM c..TransImportAccoutMap").Rows[0].ItemArray);
+                                Call(mapView, "DeleteData_Click", 0);
+                                left = Rows("SELECT * FROM c..TransImportAccoutMap").Rows.Count;
+                            }
+                            finally { ((Button)mapView.Controls.Find("btnSave", true).Single()).PerformClick(); }
+                        }, null);
+                    played = true;
+                    return DialogResult.None;
+                }
+                d.Controls.OfType<ListBox>().SingleOrDefault()?.SetSelected(1, true);
+                return d.Controls.OfType<ListBox>().Any() ? DialogResult.OK : DialogResult.Yes;
+            });
+            ((Button)_form.Controls.Find("btnMapView", true).Single()).PerformClick();
+            Assert.AreEqual("Konto V3, Konto web", headers);
+            Assert.AreEqual("5310 5330", edited);
+            Assert.AreEqual(0, left);
+
+            var runs = Table("RadGridViewPayRoll");
+            ((Button)_form.Controls.Find("btnRefresh", true).Single()).PerformClick();
+            Assert.AreNotSame(runs, Table("RadGridViewPayRoll"), "the window answers after \"Lukk\"");
         }
 
         [Test]

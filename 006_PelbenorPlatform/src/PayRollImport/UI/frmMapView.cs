@@ -191,7 +191,7 @@ namespace Pelbenor.Platform.PayRollImport.UI
 
         private void btnSave_Click(object sender, EventArgs e)
         {
-            this.Dispose();
+            this.Close();
         }
     }
 }

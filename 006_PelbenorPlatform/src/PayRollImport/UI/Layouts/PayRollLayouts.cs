@@ -78,9 +78,9 @@ namespace Pelbenor.Platform.PayRollImport.UI.Layouts
                 case "MapItObject":
                     return "Koble til nr.";
                 case "OrgAccount":
-                    return "Konto web";
-                case "MapAccount":
                     return "Konto V3";
+                case "MapAccount":
+                    return "Konto web";
                 case "MapAccountName":
                     return "Kontonavn web";
                 case "LastEdit":
