@@ -359,7 +359,10 @@ namespace Tests.PlatformUI
                     var form = Open<frmDimensionMapping>();
                     var grid = form == null ? null : All(form).OfType<DataGridView>().FirstOrDefault();
                     if (grid == null || grid.Rows.Count == 0) return false;
-                    ((DimensionTypeMapping)grid.Rows[2].DataBoundItem).PlatformTypeNumber = 5;
+                    grid.CurrentCell = grid.Rows[2].Cells["PlatformTypeNumber"];
+                    grid.BeginEdit(false);
+                    var combo = (ComboBox)grid.EditingControl;
+                    combo.SelectedIndex = combo.FindStringExact("Dimensjon 5");
                     Later(() => All(form).OfType<ToolStrip>().First().Items["btnSave"].PerformClick());
                     return true;
                 },

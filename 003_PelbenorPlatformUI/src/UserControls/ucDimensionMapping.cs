@@ -131,7 +131,7 @@ namespace Pelbenor.Platform.UI.UserControls
             grid = new DataGridView { Dock = DockStyle.Fill, AutoGenerateColumns = false, AllowUserToAddRows = false, AllowUserToDeleteRows = false, RowHeadersVisible = false };
             grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "V3TypeID", HeaderText = "Type", ReadOnly = true, Width = 50 });
             grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "V3Name", HeaderText = "Dimensjon i V3", ReadOnly = true, Width = 200 });
-            grid.Columns.Add(new DataGridViewComboBoxColumn { Name = "PlatformTypeNumber", DataPropertyName = "PlatformTypeNumber", HeaderText = "Dimensjon på web",
+            grid.Columns.Add(new DataGridViewComboBoxColumn { CellTemplate = new DimensionCell(), Name = "PlatformTypeNumber", DataPropertyName = "PlatformTypeNumber", HeaderText = "Dimensjon på web",
                 ValueMember = "Key", DisplayMember = "Value", Width = 200, DisplayStyle = DataGridViewComboBoxDisplayStyle.ComboBox });
             grid.DataError += (s, e) => e.ThrowException = false;
             grid.CellFormatting += (s, e) =>
@@ -145,6 +145,22 @@ namespace Pelbenor.Platform.UI.UserControls
             Controls.Add(MenuBar);
             Name = "ucDimensionMapping";
             Size = new System.Drawing.Size(700, 320);
+        }
+
+        /// <summary>
+        /// Mono's combo cell neither selects the cell's value when editing starts nor turns the picked item back into
+        /// its value (the dimension number) when the edit is committed, so the pick never reached the mapping.
+        /// </summary>
+        private class DimensionCell : DataGridViewComboBoxCell
+        {
+            public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle style)
+            {
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, style);
+                ((ComboBox)DataGridView.EditingControl).SelectedValue = GetValue(rowIndex);
+            }
+
+            public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle style, System.ComponentModel.TypeConverter formattedValueConverter, System.ComponentModel.TypeConverter valueConverter)
+                => DataGridView.EditingControl is ComboBox box ? box.SelectedValue : base.ParseFormattedValue(formattedValue, style, formattedValueConverter, valueConverter);
         }
     }
 }
