@@ -111,7 +111,6 @@ namespace Pelbenor.WizardHelper
                 // WinForms refuses to add a top-level form to another control's Controls
                 // collection.
                 contentForm.TopLevel = false;
-                contentForm.AutoScroll = true;
                 contentForm.ControlBox = false;
                 contentForm.FormBorderStyle = FormBorderStyle.None;
             }
@@ -122,10 +121,13 @@ namespace Pelbenor.WizardHelper
             ContentPanel.Controls.Clear();
             ContentPanel.Controls.Add((Control)content);
 
-            // A child form stays invisible until Show is called.
+            // A child form stays invisible until Show is called. It scrolls only once shown, so it
+            // has first taken the panel's size and moved its anchored controls inside it, even when
+            // scaled by its font beyond the panel.
             if (content is Form)
             {
                 ((Form)content).Show();
+                ((Form)content).AutoScroll = true;
             }
             else
             {

@@ -231,9 +231,10 @@ namespace Tests.PayrollExport
         }
 
         [Test, Apartment(ApartmentState.STA)]
-        public void Wizard_NextAndBackWalkTheSixPagesInOrder_AndTheWizardClosesAtTheEnd()
+        public void Wizard_NextAndBackWalkTheSixPagesInOrder_WithTheirButtonsInside_AndTheWizardClosesAtTheEnd()
         {
             var seen = new List<string>();
+            var outside = new List<string>();
             bool wentBack = false;
             var timer = new Timer { Interval = 300 };
             var deadline = DateTime.Now.AddMinutes(2);
@@ -246,6 +247,10 @@ namespace Tests.PayrollExport
                 if (wizard == null || !close.Enabled) return; // a page is loading
                 string page = wizard.Controls.Find("PageDescriptionLabel", true).Single().Text;
                 if (seen.LastOrDefault() != page) { seen.Add(page); return; } // acts on the next tick, once the page is settled
+                var panel = wizard.Controls.Find("ContentPanel", true).Single();
+                var area = panel.RectangleToScreen(panel.ClientRectangle); // where a user can click
+                outside.AddRange(Descendants(panel).OfType<Button>().Where(b => b.Visible && !area.Contains(b.RectangleToScreen(b.ClientRectangle)))
+                                                   .Select(b => $"{page}: {b.Text} {b.RectangleToScreen(b.ClientRectangle)} outside {area}"));
                 if (seen.Count == 5 && !wentBack) { wentBack = true; ((Button)wizard.Controls.Find("PreviousButton", true).Single()).PerformClick(); }
                 else if (next.Enabled) ((Button)next).PerformClick();
                 else { timer.Stop(); ((Button)close).PerformClick(); }
@@ -259,6 +264,9 @@ namespace Tests.PayrollExport
             for (int i = 0; i < pages.Length; i++)
                 StringAssert.Contains(pages[i], seen[i]);
             Assert.IsFalse(Application.OpenForms.OfType<DefaultWizardForm>().Any());
+            CollectionAssert.IsEmpty(outside);
         }
+
+        private static IEnumerable<Control> Descendants(Control c) => c.Controls.Cast<Control>().SelectMany(x => Descendants(x).Prepend(x));
     }
 }
