@@ -22,6 +22,7 @@ namespace Pelbenor.WizardHelper
         private int _currentPageIndex;
         private int _startPageIndex;
         private bool _isCurrentPageLastPage;
+        private List<IPage> _leftPages = new List<IPage>();
 
         protected WizardFlowHandler() { }
 
@@ -124,6 +125,7 @@ namespace Pelbenor.WizardHelper
                 return false;
             }
             _currentPage.Hide();
+            _leftPages.Add(_currentPage);
             // An empty stack means the wizard started past index 0, so the earlier page is
             // requested again. With start index 2, one step back requests index 1. A null answer
             // throws.
@@ -135,10 +137,12 @@ namespace Pelbenor.WizardHelper
                     throw new Exception("Failed to get prevous page");
                 }
                 _currentPage = prevPage;
+                _isCurrentPageLastPage = isLastPage;
             }
             else
             {
                 _currentPage = _prevPages.Pop();
+                _isCurrentPageLastPage = false;
             }
 
             _currentPageIndex--;
@@ -147,8 +151,8 @@ namespace Pelbenor.WizardHelper
         }
 
         /// <summary>
-        /// Completion means the current page was marked last. Pages on the back stack are closed
-        /// here.
+        /// Completion means the current page was marked last. The current page, pages on the back
+        /// stack and pages left by going back are closed here, each once.
         /// </summary>
         public bool Close()
         {
@@ -156,7 +160,10 @@ namespace Pelbenor.WizardHelper
             {
                 return false;
             }
-            foreach (var page in _prevPages)
+            var pagesToClose = new HashSet<IPage>(_prevPages);
+            pagesToClose.Add(_currentPage);
+            pagesToClose.UnionWith(_leftPages);
+            foreach (var page in pagesToClose)
             {
                 page.Close();
             }

@@ -115,14 +115,18 @@ namespace Tests.Wizard
             var requested = new List<int>();
             handler.RequestPage += (s, e) => { requested.Add(e.Index); e.Page = pages[e.Index]; e.IsLastPage = e.Index == 2; };
             handler.SetStartPageIndex(1);
+            string backFromLast = null;
             Script(view,
                 () => Button(view, "Forrige").PerformClick(),
                 () => Button(view, "Neste").PerformClick(),
                 () => Button(view, "Neste").PerformClick(),
+                () => Button(view, "Forrige").PerformClick(),
+                () => { backFromLast = State(view); Button(view, "Neste").PerformClick(); },
                 () => Button(view, "Ferdig").PerformClick());
 
             Assert.IsTrue(Done(handler.Show(null)));
-            CollectionAssert.AreEqual(new[] { 1, 0, 1, 2 }, requested);
+            Assert.AreEqual("Side b|Avbryt|True|True", backFromLast);
+            CollectionAssert.AreEqual(new[] { 1, 0, 1, 2, 2 }, requested);
             Assert.IsTrue(pages.All(p => p.Flow == handler));
         }
     }
