@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -75,11 +76,13 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
                         queryFilter += " or ";
                     queryFilter += "DestinationInstanceID eq " + payment.ID;
                 }
-                var apiUrlToTracelink = string.Format("api/statistics?skip=0&top=50&model=Tracelink" +
+                if (string.IsNullOrEmpty(queryFilter))
+                    return payments;
+                var apiUrlToTracelink = string.Format("api/statistics?skip=0&top={1}&model=Tracelink" +
                     "&select=tracelink.DestinationInstanceID as PaymentID,Tracelink.SourceEntityName as TracelinkSourceEntityName" +
                     ",Tracelink.SourceInstanceID as TracelinkSourceInstanceID,SourceInstanceID as EmployeeID,Employee.EmployeeNumber as EmployeeNumber" +
                     "&filter=DestinationEntityName eq 'Payment' and ({0})  and SourceEntityName eq 'Employee'" +
-                    "&distinct=false&join=Tracelink.SourceInstanceID eq Employee.Id&wrap=false", queryFilter);
+                    "&distinct=false&join=Tracelink.SourceInstanceID eq Employee.Id&wrap=false", queryFilter, payments.Count);
                 var employeeTracelinks = await session.Get<List<TracelinkElement>>(apiUrlToTracelink);
                 foreach (var tracelink in employeeTracelinks)
                 {
@@ -89,11 +92,11 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
                 }
                 // The second query fills the payroll run number from trace links whose source is a
                 // PayrollRun.
-                apiUrlToTracelink = string.Format("api/statistics?skip=0&top=50&model=Tracelink" +
+                apiUrlToTracelink = string.Format("api/statistics?skip=0&top={1}&model=Tracelink" +
                                     "&select=tracelink.DestinationInstanceID as PaymentID,Tracelink.SourceEntityName as TracelinkSourceEntityName" +
                                     ",Tracelink.SourceInstanceID as TracelinkSourceInstanceID,SourceInstanceID as PayrollRunID" +
                                     "&filter=DestinationEntityName eq 'Payment' and ( {0} )  and SourceEntityName eq 'PayrollRun'" +
-                                    "&distinct=false&wrap=false", queryFilter);
+                                    "&distinct=false&wrap=false", queryFilter, payments.Count);
                 var payrollTraceLinks = await session.Get<List<TracelinkElement>>(apiUrlToTracelink);
                 foreach (var tracelink in payrollTraceLinks)
                 {
@@ -455,14 +458,14 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
                     // Lines that share a draft line ID are collapsed into one. The line with the
                     // highest account number is kept, and the amounts of the others are added to
                     // it. For example, amounts 100 and -40 on one draft ID give a single line of
-                    // 60. The kept line is the same object as in the caller's array, so its
-                    // Lines_Amount is changed there too.
+                    // 60. The kept line is a copy, so the lines in the caller's array keep
+                    // their own Lines_Amount.
                     var ordererLines = postLists.Where(x => x != null && x.Lines_JournalEntryLineDraftID == jounalID).OrderByDescending(x => x.Account_AccountNumber);
                     List<JounalEntryPostList> newMergedList = new List<JounalEntryPostList>();
                     foreach (var line in ordererLines)
                     {
                         if (newMergedList.Count() == 0)
-                            newMergedList.Add(line);
+                            newMergedList.Add(JsonConvert.DeserializeObject<JounalEntryPostList>(JsonConvert.SerializeObject(line)));
                         else
                             newMergedList[0].Lines_Amount += line.Lines_Amount;
                     }
@@ -692,13 +695,13 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
                 {
                     // Single quotes are doubled so the name stays inside its SQL string literal.
                     var safeAccName = mappedAccName?.Replace("'", "''");
-                    SaveQuery = $"INSERT INTO c..TransImportAccoutMap(OrgAccount,MapAccount,MapAccountName,LastEdit) VALUES({orgAccount},{mapAccount},'{safeAccName}','{DateTime.Now}')";
+                    SaveQuery = $"INSERT INTO c..TransImportAccoutMap(OrgAccount,MapAccount,MapAccountName,LastEdit) VALUES({orgAccount},{mapAccount},'{safeAccName}','{DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture)}')";
                 }
                 else
                 {
                     // An update changes only the target account and the edit date. MapAccount and
                     // its name keep their stored values.
-                    SaveQuery = $"UPDATE c..TransImportAccoutMap SET OrgAccount={orgAccount}, LastEdit='{DateTime.Now}'";
+                    SaveQuery = $"UPDATE c..TransImportAccoutMap SET OrgAccount={orgAccount}, LastEdit='{DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture)}'";
                     SaveQuery += string.Format(" WHERE id = {0}", mappadID);
                 }
 
@@ -866,7 +869,7 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
                     var safeBilagnrList = bilagnrlist?.Replace("'", "''");
                     // Values are inserted in table order: PayRollID, JournalEntryNo, ImportDate,
                     // BilagNrList.
-                    var SaveQuery = $"INSERT INTO c..TransImportLog VALUES('{JournalNo}','{safeEntryNumber}','{DateTime.Now}', '{safeBilagnrList}')";
+                    var SaveQuery = $"INSERT INTO c..TransImportLog VALUES('{JournalNo}','{safeEntryNumber}','{DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture)}', '{safeBilagnrList}')";
                     var success = PelbenorContextSingleton.Get().ExecuteNonQueries(SaveQuery);
                     if (!success)
                         throw new Exception(PelbenorContextSingleton.Get().GetLastErrorFromDBCon("Feilmelding er ikke spesifisert i databaseforbindelse"));
