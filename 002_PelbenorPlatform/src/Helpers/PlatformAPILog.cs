@@ -105,7 +105,7 @@ namespace Pelbenor.Platform.Helpers
 			// returns.
 			if (_logElements.Count > 0)
 			{
-				_mapper.InsertNew(_logElements, "c..PlatformAPILog");
+				_mapper.InsertNew(_logElements, "PlatformAPILog");
 				_logElements.Clear();
 			}
 		}
