@@ -72,7 +72,7 @@ public class VatCodeLookup
 		{
 			// First tries the same code number; a matching number must also carry the same percent
 			// or an exception is thrown.
-			VATCode wc = _webCodes.FirstOrDefault((VATCode c) => PELBENORConvert.ToInt(c.VatCode, 0) == localCode.VatCode);
+			VATCode wc = _webCodes.FirstOrDefault((VATCode c) => PELBENORConvert.ToInt(c.VatCode, -999) == localCode.VatCode);
 			if (wc == null)
 			{
 				// Without a number match, falls back to the first web type with equal percent and
