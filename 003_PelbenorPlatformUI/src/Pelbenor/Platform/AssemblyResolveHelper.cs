@@ -77,11 +77,13 @@ namespace Pelbenor.Platform
                 var appBasePath = PelbenorContextSingleton.Get().ApplicatonBasePath;
                 AddRedirect("System.Text.Encodings.Web", appBasePath + @"PelbenorAssemblies\System.Text.Encodings.Web.dll", "0", "8.0.0.0");
                 AddRedirect("System.Text.Json", appBasePath + @"PelbenorAssemblies\System.Text.Json.dll", "4.0.1.3", "8.0.0.0");
-                AddRedirect("System.Text.Json", @"C:\A_GitHub\V3Projects\Net\Platform\Pelbenor.Platform.ConsoleTest\AssemblyVersions\System.Text.Json.4.7.2\System.Text.Json.dll", "0", "4.0.1.2");
+                if (File.Exists(@"C:\A_GitHub\V3Projects\Net\Platform\Pelbenor.Platform.ConsoleTest\AssemblyVersions\System.Text.Json.4.7.2\System.Text.Json.dll"))
+                    AddRedirect("System.Text.Json", @"C:\A_GitHub\V3Projects\Net\Platform\Pelbenor.Platform.ConsoleTest\AssemblyVersions\System.Text.Json.4.7.2\System.Text.Json.dll", "0", "4.0.1.2");
                 AddRedirect("System.Runtime.CompilerServices.Unsafe", appBasePath + @"PelbenorAssemblies\System.Runtime.CompilerServices.Unsafe.dll", "0", "6.0.0.0");
                 AddRedirect("System.Memory", appBasePath + @"PelbenorAssemblies\System.Memory.dll", "0", "4.0.1.2");
                 AddRedirect("Microsoft.Bcl.AsyncInterfaces", appBasePath + @"PelbenorAssemblies\Microsoft.Bcl.AsyncInterfaces.dll", "2.0.0.0", "8.0.0.0");
-                AddRedirect("Microsoft.Bcl.AsyncInterfaces", @"C:\A_GitHub\V3Projects\Net\Platform\Pelbenor.Platform.ConsoleTest\AssemblyVersions\Microsoft.Bcl.AsyncInterfaces.1.1.1\Microsoft.Bcl.AsyncInterfaces.dll", "0", "1.1.1.1");
+                if (File.Exists(@"C:\A_GitHub\V3Projects\Net\Platform\Pelbenor.Platform.ConsoleTest\AssemblyVersions\Microsoft.Bcl.AsyncInterfaces.1.1.1\Microsoft.Bcl.AsyncInterfaces.dll"))
+                    AddRedirect("Microsoft.Bcl.AsyncInterfaces", @"C:\A_GitHub\V3Projects\Net\Platform\Pelbenor.Platform.ConsoleTest\AssemblyVersions\Microsoft.Bcl.AsyncInterfaces.1.1.1\Microsoft.Bcl.AsyncInterfaces.dll", "0", "1.1.1.1");
                 AddRedirect("System.Threading.Tasks.Extensions", appBasePath + "\\PelbenorAssemblies\\System.Threading.Tasks.Extensions.dll", "0", "8.0.0.0");
 
                 // Registered last, so the dictionary is complete before any resolve can arrive.
@@ -166,24 +168,22 @@ namespace Pelbenor.Platform
 
         public bool DoRedirect(string versionStr)
         {
-            int from = string.IsNullOrWhiteSpace(FromVersion) ? 0 : GetNumericVersion(FromVersion);
+            Version from = string.IsNullOrWhiteSpace(FromVersion) ? new Version(0, 0) : GetVersion(FromVersion);
 
-            int to = GetNumericVersion(ToVersion);
-            int requested = GetNumericVersion(versionStr);
+            Version to = GetVersion(ToVersion);
+            Version requested = GetVersion(versionStr);
             return from <= requested && !(to < requested);
         }
 
-        private int GetNumericVersion(string versionStr)
+        private static Version GetVersion(string versionStr)
         {
             if (string.IsNullOrWhiteSpace(versionStr))
-            {
-                return 0;
-            }
-
-            StringBuilder sb = new StringBuilder();
-
-            foreach (var c in versionStr) if (char.IsDigit(c)) sb.Append(c);
-            return PELBENORConvert.ToInt(sb.ToString());
+                return new Version(0, 0);
+            Version v;
+            if (Version.TryParse(versionStr, out v))
+                return v;
+            int major;
+            return int.TryParse(versionStr, out major) ? new Version(major, 0) : new Version(0, 0);
         }
     }
 }
