@@ -53,6 +53,7 @@ namespace Pelbenor.Platform.UI.UserControls
             else
             {
                 comboEndPoint.SelectedItem = settings.EndPoint;
+                comboEndPoint.Text = settings.EndPoint;
             }
         }
 
