@@ -97,9 +97,9 @@ namespace Pelbenor.Platform.UI.UserControls
             if (!e.Url.AbsolutePath.Equals("blank"))
             {
                 e.Cancel = true;
-                if (Uri.IsWellFormedUriString(e.Url.AbsolutePath, UriKind.Absolute))
+                if (Uri.IsWellFormedUriString(e.Url.AbsoluteUri, UriKind.Absolute))
                 {
-                    OpenAdressInDefaultBrowser(e.Url.AbsolutePath);
+                    OpenAdressInDefaultBrowser(e.Url.AbsoluteUri);
                     return;
                 }
                 
