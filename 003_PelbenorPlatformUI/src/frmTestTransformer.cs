@@ -103,9 +103,9 @@ namespace Pelbenor.Platform.UI {
 
         private List<string> GetAsInterval(int from, int to) {
             var list = new List<string>();
-            // Half-open range: `to` is excluded, so from 5 to 8 yields "5", "6", "7", and from >=
+            // Closed range: `to` is included, so from 5 to 8 yields "5", "6", "7", "8", and from >
             // to yields an empty list.
-            for (int i = from; i < to; ++i) {
+            for (int i = from; i <= to; ++i) {
                 list.Add(i.ToString() ?? "");
             }
             return list;

@@ -346,7 +346,7 @@ namespace Tests.PlatformUI
                     return true;
                 });
 
-            CollectionAssert.AreEqual(new[] { "5", "6" }, orders);
+            CollectionAssert.AreEqual(new[] { "5", "6", "7" }, orders);
         }
 
         [Test]
