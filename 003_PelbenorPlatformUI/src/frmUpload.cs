@@ -197,6 +197,11 @@ namespace Pelbenor.Platform.UI
 
         private async void btnSend_Click(object sender, EventArgs e)
         {
+            if (_company == null)
+            {
+                MessageBox.Show("Ingen firma med angitt firmanøkkel ble funnet", "Advarsel", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
             // A null or empty key list is presented to the user as "alle" (all records).
             string text = (Keys.IsNullOrEmplty() ? "alle" : Keys.Count.ToString());
             string text2 = "Ønsker du å starte sending av " + text + " " + Transformer.EntityDisplayName.ToLower() + " til klient " + _company.Name + " ?";
