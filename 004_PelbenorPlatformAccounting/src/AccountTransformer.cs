@@ -171,10 +171,10 @@ namespace Pelbenor.Platform.Accounting
 
                     webAccount.VatTypeID = await vatLookup.GetVATTypeID(account.momskode);
 
-                    // Currency types other than NO replace the looked-up VAT type with 99.
+                    // Currency types other than NO set the currency to 99, so validation rejects the account.
                     if (!string.IsNullOrWhiteSpace(account.valutatype) && account.valutatype.ToUpper() != "NO")
                     {
-                        webAccount.VatTypeID = 99;
+                        webAccount.CurrencyCodeID = 99;
                     }
 
                     webAccountList.Add(webAccount);
