@@ -15,13 +15,16 @@ namespace Pelbenor.Platform.Accounting
     {
         private DBTableMapper<JournalEntryImportLogItem> _mapper;
 
+        private static readonly HashSet<string> _checkedClients = new HashSet<string>();
+        private static readonly object _checkLock = new object();
+
         /// <summary>
         /// Runs once, before the first instance is built. If the check throws here, every later use
         /// of this type fails with a TypeInitializationException.
         /// </summary>
         static JournalEntryImportLogRepository()
         {
-            CheckDBTable();
+            EnsureDBTable();
 
             // Registered once for the type rather than for each mapper instance.
             new DBTableMapper<JournalEntryImportLogItem>()
@@ -37,7 +40,23 @@ namespace Pelbenor.Platform.Accounting
 
         public JournalEntryImportLogRepository()
         {
+            EnsureDBTable();
             _mapper = new DBTableMapper<JournalEntryImportLogItem>();
+        }
+
+        private static void EnsureDBTable()
+        {
+            string client = $"{PelbenorContextSingleton.Get().Client}";
+            lock (_checkLock)
+            {
+                if (_checkedClients.Contains(client))
+                {
+                    return;
+                }
+
+                CheckDBTable();
+                _checkedClients.Add(client);
+            }
         }
 
         public List<JournalEntryImportLogItem> GetImportLog()
