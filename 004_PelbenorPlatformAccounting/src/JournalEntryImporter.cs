@@ -268,6 +268,7 @@ namespace Pelbenor.Platform.Accounting
                 else
                     localAccNumers.Add(num);
             }
+            localAccNumers = localAccNumers.Distinct().ToList();
 
             System.Data.DataTable resultFromV3;
             // The accounts are numbers joined into an IN list, which requires the list to be

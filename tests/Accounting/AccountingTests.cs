@@ -97,6 +97,15 @@ namespace Tests.Accounting
             Assert.AreEqual(100, (await importer.GetEntities(session, true)).First(l => l.JournalEntryID == 1).V3JournalEntryNumber);
             var again = await importer.ImportToV3(await importer.GetJournalEntryLines(session, "1-2024"), session, CancellationToken.None, null);
             StringAssert.Contains("allerede importert som V3 bilag 100", again.Error.Message);
+
+            // Two web accounts mapped to one local account make one local account to look up, not two.
+            int otherSales = await Post(session, new { AccountNumber = 3001, AccountName = "Salg 2" }, "api/biz/accounts");
+            new AccountMappingRepository().Save(new List<AccountMapping> { new AccountMapping { PlatformAccountNumber = 3001, PlatformAccountName = "Salg 2", LocalAccountNumber = 3010 } });
+            foreach (var (account, amount) in new[] { (bank, 800m), (sales, -500m), (otherSales, -300m) })
+                await Post(session, new JournalEntryLine { JournalEntryID = 3, JournalEntryNumber = "3-2024", JournalEntryNumberNumeric = 3, AccountID = account,
+                                                           Amount = amount, Description = "Kontantsalg", FinancialDate = new DateTime(2024, 3, 3) }, "api/biz/journalentrylines");
+            var twoOnOneAccount = await importer.ImportToV3(await importer.GetJournalEntryLines(session, "3-2024"), session, CancellationToken.None, null);
+            Assert.IsTrue(twoOnOneAccount.IsSuccess, twoOnOneAccount.Error?.Message);
         }
 
         [Test]
