@@ -313,6 +313,8 @@ namespace Pelbenor.Platform.PayrollExport
                           employee.BusinessRelationInfo?.InvoiceAddress?.Country,
                 EmailAddress = employee.BusinessRelationInfo?.DefaultEmail?.EmailAddress,
                 BankAccountNumber = employee.BusinessRelationInfo?.DefaultBankAccount?.AccountNumber,
+                PaymentInterval = employee.PaymentInterval,
+                FreeText = employee.FreeText,
                 Sex = _sexLabel[employee.Sex],
                 Validations = _employeeValidator.Validate(employee)
             };
