@@ -28,10 +28,10 @@ namespace Pelbenor.Platform.PayrollExport
             );
 
             // Passes when the number is new; otherwise the names must match ignoring case. When
-            // the employee has no business relation or no stored name, the comparison throws
-            // NullReferenceException.
+            // the employee has no business relation or no stored name, the missing name is
+            // compared as null.
             _rules.Add(employee =>
-                !_commonEntities.GetEntityList<Employee>().Select(x => x.EmployeeNumber).ToList().Contains(employee.EmployeeNumber) || getEmployeeName(employee.EmployeeNumber).ToLower() == employee.BusinessRelationInfo?.Name.ToLower()
+                !_commonEntities.GetEntityList<Employee>().Select(x => x.EmployeeNumber).ToList().Contains(employee.EmployeeNumber) || string.Equals(getEmployeeName(employee.EmployeeNumber), employee.BusinessRelationInfo?.Name, StringComparison.CurrentCultureIgnoreCase)
                     ? ValidationResult.Ok("Mismatch ansatt navn", "Ansatt enten ikke overført eller ansattnavn lik i Alridor lønn")
                     : ValidationResult.Error("Mismatch ansatt navn", $"Annet navn for ansatt nr {employee.EmployeeNumber} i Alridor lønn: {getEmployeeName(employee.EmployeeNumber)}.")
             );
@@ -39,6 +39,7 @@ namespace Pelbenor.Platform.PayrollExport
             // Compares the social security number against every transferred employee regardless of
             // employee number.
             _rules.Add(employee =>
+                !string.IsNullOrEmpty(employee.SocialSecurityNumber) &&
                 _commonEntities.GetEntityList<Employee>().Select(x => x.SocialSecurityNumber).ToList()
                     .Contains(employee.SocialSecurityNumber)
                     ? ValidationResult.Error(
