@@ -122,7 +122,7 @@ namespace Pelbenor.Platform.PayrollExport {
             );
             // The comparison ignores case, so "OLA HANSEN" and "ola hansen" count as equal.
             _rules.Add((e) =>
-                e.EmployeeName.ToLower() != getEmployeeName(e.EmployeeID).ToLower()
+                (e.EmployeeName ?? "").ToLower() != (getEmployeeName(e.EmployeeID) ?? "").ToLower()
                     ? ValidationResult.Error("Mismatch ansattnavn", $"Annet navn for ansatt nr {e.EmployeeNumber} i Alridor lønn: {getEmployeeName(e.EmployeeID)}.")
                     : ValidationResult.Ok("Mismatch ansattnavn", "Ansattnavn lik i V3 Lønn og Alridor lønn."));          
         }
