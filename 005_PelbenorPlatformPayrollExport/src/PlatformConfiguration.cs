@@ -80,8 +80,9 @@ namespace Pelbenor.Platform.PayrollExport
             {
                 _currentSettings = newSettings;
                 // Clearing the session makes the next GetSession start a new one with the new
-                // credentials. The cached company name is not cleared here.
+                // credentials. The cached company name is cleared as well.
                 _currentSession = null;
+                _currentCompanyName = null;
             }
         }
         
