@@ -31,8 +31,9 @@ namespace Pelbenor.Platform.PayrollExport
 
 			long i;
 			// Guards the digit-by-digit int.Parse in isCheckDigitsCorrect against non-numeric
-			// characters, though a leading sign would still pass TryParse.
-			if (!long.TryParse(socialSecurityNumber, out i))
+			// characters; the first eleven characters must be plain digits, since TryParse
+			// alone accepts a leading sign or blank.
+			if (!long.TryParse(socialSecurityNumber, out i) || !socialSecurityNumber.Take(11).All(c => c >= '0' && c <= '9'))
 			{
 				return false;
 			}
