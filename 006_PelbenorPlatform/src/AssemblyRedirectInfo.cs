@@ -26,10 +26,24 @@ namespace Pelbenor.Platform
         {
             // Both bounds are inclusive. A blank lower bound becomes 0, so every version up to
             // ToVersion matches. A blank ToVersion also becomes 0.
-            var from = string.IsNullOrWhiteSpace(this.FromVersion) ? 0 : GetNumericVersion(this.FromVersion);
-            var to = GetNumericVersion(this.ToVersion);
-            var ver = GetNumericVersion(versionStr);
-            return from <= ver && to >= ver;
+            return CompareVersions(this.FromVersion, versionStr) <= 0 && CompareVersions(this.ToVersion, versionStr) >= 0;
+        }
+
+        private int CompareVersions(string a, string b)
+        {
+            var pa = (a ?? string.Empty).Split('.');
+            var pb = (b ?? string.Empty).Split('.');
+            for (int i = 0; i < System.Math.Max(pa.Length, pb.Length); i++)
+            {
+                var x = i < pa.Length ? GetNumericVersion(pa[i]) : 0;
+                var y = i < pb.Length ? GetNumericVersion(pb[i]) : 0;
+                if (x != y)
+                {
+                    return x.CompareTo(y);
+                }
+            }
+
+            return 0;
         }
 
         /// <summary>
