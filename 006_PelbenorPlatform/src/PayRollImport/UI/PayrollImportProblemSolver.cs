@@ -148,12 +148,12 @@ namespace Pelbenor.Platform.PayRollImport.UI
               if (mappadID == 0)
               {
                   sql = string.Format("INSERT INTO c..TransImportAccoutMap(OrgAccount,MapAccount,MapAccountName,LastEdit) VALUES({0},{1},'{2}','{3}')",
-                                        orgAccount, mapAccount, mappedAccName?.Replace("'", "''"), DateTime.Now);
+                                        orgAccount, mapAccount, mappedAccName?.Replace("'", "''"), DateTime.Now.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
               }
               else
               {
                   sql = string.Format("UPDATE c..TransImportAccoutMap SET OrgAccount={0}, LastEdit='{1}'",
-                                         orgAccount, DateTime.Now);
+                                         orgAccount, DateTime.Now.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
                   sql += string.Format(" WHERE id = {0}", mappadID);
               }
 
