@@ -54,7 +54,14 @@ namespace Pelbenor.Platform.PayRollImport.UI
 
                 if (result.IsSuccess)
                 { 
-                    LoggJournalEntryImport(PayRollID, platformJournalEntryNumber, _journalImporter.LastCreatedEntries);
+                    try
+                    {
+                        LoggJournalEntryImport(PayRollID, platformJournalEntryNumber, _journalImporter.LastCreatedEntries);
+                    }
+                    catch (Exception)
+                    {
+                        // Importen er fullført; feil i loggingen skal ikke endre resultatet
+                    }
                 }
                 return result;
             }
