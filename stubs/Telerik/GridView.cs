@@ -90,6 +90,7 @@ namespace Telerik.WinControls.UI
     public class GridCellElement : LightVisualElement
     {
         public object Value { get; internal set; }
+        public GridViewRowInfo RowInfo { get; internal set; }
     }
 
     public class GridRowElement : LightVisualElement { }
@@ -281,6 +282,7 @@ namespace Telerik.WinControls.UI
         public object DataBoundItem { get; }
         public GridViewCellInfoCollection Cells { get; }
         public bool IsVisible { get; internal set; } = true;
+        public int Index => Grid.Rows.IndexOf(this);
 
         internal GridViewRowInfo(RadGridView grid, object item)
         {
@@ -678,7 +680,7 @@ namespace Telerik.WinControls.UI
         {
             var cell = CellAt(e.ColumnIndex, e.RowIndex);
             if (cell == null) return;
-            var element = new GridCellElement { Value = e.Value };
+            var element = new GridCellElement { Value = e.Value, RowInfo = cell.RowInfo };
             _cellElements[new Point(e.ColumnIndex, e.RowIndex)] = element;
             CellFormatting?.Invoke(this, new CellFormattingEventArgs { CellElement = element, Row = cell.RowInfo, Column = cell.ColumnInfo, RowIndex = e.RowIndex });
             if (!element.ForeColor.IsEmpty) e.CellStyle.ForeColor = element.ForeColor;

@@ -145,16 +145,17 @@ namespace Pelbenor.Platform.PayRollImport.UI
             e.CellElement.BackColor = Color.LightGray;
             // Both the query name and the button text are accepted because p_getData translates
             // headers after binding.
-            if (e.Column.HeaderText == "DoEdit" || e.Column.HeaderText == "Rediger")
+            if ((e.Column.HeaderText == "DoEdit" || e.Column.HeaderText == "Rediger") && !e.CellElement.Children.OfType<RadButtonElement>().Any())
             {
+                var cell = e.CellElement;
                 RadButtonElement btnEdit = new RadButtonElement("Rediger");
                 btnEdit.Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
 
-                // The handler reads e.RowIndex when the button is clicked and passes it on as an
-                // index into OrgMapData.
+                // The handler reads the cell's current row index when the button is clicked and
+                // passes it on as an index into OrgMapData.
                 btnEdit.Click += (sender2, e2) =>
                 {
-                    EditData_Click(e.RowIndex);
+                    EditData_Click(cell.RowInfo.Index);
                 };
 
 
@@ -163,14 +164,15 @@ namespace Pelbenor.Platform.PayRollImport.UI
             }
 
 
-            if (e.Column.HeaderText == "DoDelete" || e.Column.HeaderText == "Slett")
+            if ((e.Column.HeaderText == "DoDelete" || e.Column.HeaderText == "Slett") && !e.CellElement.Children.OfType<RadButtonElement>().Any())
             {
+                var cell = e.CellElement;
                 RadButtonElement btnEdit = new RadButtonElement("Slett");
                 btnEdit.Margin = new System.Windows.Forms.Padding(0, 0, 0, 0);
 
                 btnEdit.Click += (sender2, e2) =>
                 {
-                    DeleteData_Click(e.RowIndex);
+                    DeleteData_Click(cell.RowInfo.Index);
                 };
 
 
