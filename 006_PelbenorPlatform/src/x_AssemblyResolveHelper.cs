@@ -69,11 +69,13 @@ namespace Pelbenor.Platform
 				// copy wins when their version ranges overlap.
 				AddRedirect("System.Text.Encodings.Web", applicatonBasePath + "PelbenorAssemblies\\System.Text.Encodings.Web.dll", "0", "8.0.0.0");
 				AddRedirect("System.Text.Json", applicatonBasePath + "PelbenorAssemblies\\System.Text.Json.dll", "4.0.1.3", "8.0.0.0");
-				AddRedirect("System.Text.Json", "C:\\A_GitHub\\V3Projects\\Net\\Platform\\Pelbenor.Platform.ConsoleTest\\AssemblyVersions\\System.Text.Json.4.7.2\\System.Text.Json.dll", "0", "4.0.1.2");
+				if (File.Exists("C:\\A_GitHub\\V3Projects\\Net\\Platform\\Pelbenor.Platform.ConsoleTest\\AssemblyVersions\\System.Text.Json.4.7.2\\System.Text.Json.dll"))
+					AddRedirect("System.Text.Json", "C:\\A_GitHub\\V3Projects\\Net\\Platform\\Pelbenor.Platform.ConsoleTest\\AssemblyVersions\\System.Text.Json.4.7.2\\System.Text.Json.dll", "0", "4.0.1.2");
 				AddRedirect("System.Runtime.CompilerServices.Unsafe", applicatonBasePath + "PelbenorAssemblies\\System.Runtime.CompilerServices.Unsafe.dll", "0", "6.0.0.0");
 				AddRedirect("System.Memory", applicatonBasePath + "PelbenorAssemblies\\System.Memory.dll", "0", "4.0.1.2");
 				AddRedirect("Microsoft.Bcl.AsyncInterfaces", applicatonBasePath + "PelbenorAssemblies\\Microsoft.Bcl.AsyncInterfaces.dll", "2.0.0.0", "8.0.0.0");
-				AddRedirect("Microsoft.Bcl.AsyncInterfaces", "C:\\A_GitHub\\V3Projects\\Net\\Platform\\Pelbenor.Platform.ConsoleTest\\AssemblyVersions\\Microsoft.Bcl.AsyncInterfaces.1.1.1\\Microsoft.Bcl.AsyncInterfaces.dll", "0", "1.1.1.1");
+				if (File.Exists("C:\\A_GitHub\\V3Projects\\Net\\Platform\\Pelbenor.Platform.ConsoleTest\\AssemblyVersions\\Microsoft.Bcl.AsyncInterfaces.1.1.1\\Microsoft.Bcl.AsyncInterfaces.dll"))
+					AddRedirect("Microsoft.Bcl.AsyncInterfaces", "C:\\A_GitHub\\V3Projects\\Net\\Platform\\Pelbenor.Platform.ConsoleTest\\AssemblyVersions\\Microsoft.Bcl.AsyncInterfaces.1.1.1\\Microsoft.Bcl.AsyncInterfaces.dll", "0", "1.1.1.1");
 				AddRedirect("System.Threading.Tasks.Extensions", applicatonBasePath + "\\PelbenorAssemblies\\System.Threading.Tasks.Extensions.dll", "0", "8.0.0.0");
 				AddRedirect("System.Buffers", applicatonBasePath + "PelbenorAssemblies\\System.Buffers.dll", "0", "10.0.0.0");
 				AddRedirect("System.Numerics.Vectors", applicatonBasePath + "PelbenorAssemblies\\System.Numerics.Vectors.dll", "0", "10.0.0.0");
