@@ -1,5 +1,6 @@
 namespace Pelbenor.BizFactory;
 using System;
+using System.Globalization;
 
 internal static class ContextUtils
 {
@@ -29,9 +30,9 @@ internal static class ContextUtils
         {
             if (value != null)
             {
-                // Commas become dots first, so "3,5" reads as 3.5 where the culture uses a dot
-                // separator.
-                return Convert.ToDecimal(value != null ? value.ToString().Replace(",", ".") : null);
+                // Commas become dots first and the text is read with the invariant culture, so "3,5"
+                // reads as 3.5.
+                return Convert.ToDecimal(value != null ? Convert.ToString(value, CultureInfo.InvariantCulture).Replace(",", ".") : null, CultureInfo.InvariantCulture);
             }
         }
         catch (Exception)
