@@ -168,8 +168,9 @@ namespace Pelbenor.Common.HelpLib
                 // 2,45 where the comma is the decimal separator. With decimals 1 that rounds to
                 // 2.5 under AwayFromZero and 2.4 under ToEven. An empty obj returns onFail
                 // unrounded.
-                if (!IsNullValue(obj) && Decimal.TryParse(PelbenorExtensions.SafeToString(obj).Replace('.', ','), out retDec))
-                    retDec = Math.Round(retDec, decimals, rounding);
+                Decimal parsedDec;
+                if (!IsNullValue(obj) && Decimal.TryParse(PelbenorExtensions.SafeToString(obj).Replace('.', ','), out parsedDec))
+                    retDec = Math.Round(parsedDec, decimals, rounding);
             }
             catch (Exception) { }
             return retDec;
