@@ -584,7 +584,7 @@ namespace Pelbenor.Common.HelpLib
                 {
                     Object origObj = pi.GetValue(checkMe, null);
                     Object cloneObj2 = pi.GetValue(cloneObj, null);
-                    Type type = pi.GetValue(checkMe, null).GetType();
+                    Type type = origObj != null ? origObj.GetType() : pi.PropertyType;
                     // Enum values are compared by their names rather than as boxed values.
                     if (type.IsEnum)
                     {
