@@ -166,6 +166,12 @@ namespace Pelbenor.Documents
                         {
                             throw new Exception("Can not unzip. Entry lies outside the destination folder: " + e.FileName);
                         }
+                        if (e.IsDirectory)
+                        {
+                            Directory.CreateDirectory(fileName);
+                            continue;
+                        }
+                        Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                         using (MemoryStream memstream = new MemoryStream())
                         {
                             e.Extract(memstream);
