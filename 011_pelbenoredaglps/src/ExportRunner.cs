@@ -892,7 +892,7 @@ namespace pelbenor.edag.lps
                 // than type 4, is a problem. With no end date, a warning goes into the error list
                 // and the employment is still added. With an end date, the employment is left out
                 // and true is returned.
-                if (m_data.period >=10 && m_data.year>=2020 &&  m_data.getMVAnumber(true)==MyExtensionSupport.ts(employment["orgno"])
+                if ((m_data.year > 2020 || (m_data.year == 2020 && m_data.period >= 10)) &&  m_data.getMVAnumber(true)==MyExtensionSupport.ts(employment["orgno"])
                     && MyExtensionSupport.ts(employment["arbeidsforhold"])!="4" )
                 {
                     // A null end date turns into an empty string through ts, and that is the case
