@@ -60,7 +60,7 @@ namespace pelbenor.edag.lps
                             str += "<br/>";
                         }
 
-                        str += string.Format(h3, string.Format(GetLayoutString("s_pos", "Ansattnummer: {0}, {1}"), mottaker.identifiserendeInformasjon.ansattnummer, mottaker.identifiserendeInformasjon.navn));
+                        str += string.Format(h3, string.Format(GetLayoutString("s_pos", "Ansattnummer: {0}, {1}"), mottaker.identifiserendeInformasjon?.ansattnummer, mottaker.identifiserendeInformasjon?.navn));
                         // The recipient-level message is always wrapped in a red paragraph, even
                         // if it is null because only relations had errors.
                         str += string.Format(p_red, mottaker.m_errorstring);
@@ -234,7 +234,7 @@ namespace pelbenor.edag.lps
                                 if (!SvalbardJanMayenOK(inn))
                                 {
                                     hasErrors = true;
-                                    AddErrorString(ref inn.m_errorstring, string.Format(p_red, "&#x261B;" + string.Format(GetLayoutString("s_svalbardMissing", "Ansatt har lønn for arbeid på Svalbard eller Jan Mayen, og det mangler oppholdsinformasjon ({0})"), inn.identifiserendeInformasjon.ansattnummer)));
+                                    AddErrorString(ref inn.m_errorstring, string.Format(p_red, "&#x261B;" + string.Format(GetLayoutString("s_svalbardMissing", "Ansatt har lønn for arbeid på Svalbard eller Jan Mayen, og det mangler oppholdsinformasjon ({0})"), inn.identifiserendeInformasjon?.ansattnummer)));
                                 }
 
                                 // Recipients are deduplicated by ansattnummer. Once a recipient
@@ -242,7 +242,7 @@ namespace pelbenor.edag.lps
                                 // number, for example from another virksomhet, gets no further
                                 // checks. That later entry can still get the Svalbard message,
                                 // because that check runs before this test.
-                                if (!m_inntekstsmottakere.Exists(x => x.identifiserendeInformasjon.ansattnummer == inn.identifiserendeInformasjon.ansattnummer))
+                                if (!m_inntekstsmottakere.Exists(x => x.identifiserendeInformasjon?.ansattnummer == inn.identifiserendeInformasjon?.ansattnummer))
                                 {
 
                                     if (inn.identifiserendeInformasjon == null)
@@ -251,10 +251,9 @@ namespace pelbenor.edag.lps
                                         AddErrorString(ref inn.m_errorstring, string.Format(p_red, "&#x261B;" + string.Format(GetLayoutString("s_identinfoMissing", "Mangler identifiserende informasjon {0}"), inn.norskIdentifikator)));
                                     }
 
-                                    // This reads identifiserendeInformasjon even when the check
-                                    // above found it null. That throws, and the catch below then
-                                    // makes the whole run return false.
-                                    if (!inn.identifiserendeInformasjon.foedselsdatoSpecified)
+                                    // The birth date is checked only when identifiserendeInformasjon
+                                    // is present.
+                                    else if (!inn.identifiserendeInformasjon.foedselsdatoSpecified)
                                     {
                                         hasErrors = true;
                                         AddErrorString(ref inn.m_errorstring, string.Format(p_red, "&#x261B;" + GetLayoutString("s_fnrMissing", "Fødselsdato mangler", 2, 0)));
@@ -264,12 +263,12 @@ namespace pelbenor.edag.lps
                                     // present. A non-blank one must be exactly 11 characters.
                                     if (inn.norskIdentifikator == null || inn.norskIdentifikator.Trim().Equals(""))
                                     {
-                                        if (inn.internasjonalIdentifikator.identifikator == null || inn.internasjonalIdentifikator.identifikator.Trim().Length == 0)
+                                        if (inn.internasjonalIdentifikator?.identifikator == null || inn.internasjonalIdentifikator.identifikator.Trim().Length == 0)
                                         {
                                             AddErrorString(ref inn.m_errorstring, string.Format(p_red, "&#x261B;" + GetLayoutString("s_pnrMissing", "Personnummer og internasjonal identifikator mangler", 2, 0)));
                                             hasErrors = true;
                                         }
-                                        if (inn.internasjonalIdentifikator.land == null || inn.internasjonalIdentifikator.land.Length != 2)
+                                        if (inn.internasjonalIdentifikator?.land == null || inn.internasjonalIdentifikator.land.Length != 2)
                                         {
                                             AddErrorString(ref inn.m_errorstring, string.Format(p_red, "&#x261B;" + GetLayoutString("s_pnrInterMissing", "Personnummer og internasjonal land mangler, eller er feil", 2, 0)));
                                             hasErrors = true;
