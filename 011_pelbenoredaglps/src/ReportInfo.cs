@@ -83,7 +83,7 @@ namespace pelbenor.edag.lps
             if (m_returns.ContainsData())
             {
                 LoadData();
-                return true;
+                return m_MeldingsID != String.Empty;
             }
             return false;
         }
@@ -177,8 +177,8 @@ namespace pelbenor.edag.lps
                         try
                         {
                             Loader loader = new Loader();
-                            loader.LoadAttachment(row["receiptid"].GetSafeInt());
-                            if (loader.edagXml!=null && loader.edagXml.Mottak!=null)
+                            bool loaded = loader.LoadAttachment(row["receiptid"].GetSafeInt());
+                            if (loaded && loader.edagXml!=null && loader.edagXml.Mottak!=null)
                             {
                                 // The message id combines the row id with its prefix, e.g. id 12
                                 // and prefix "A" give "12A".
