@@ -226,6 +226,7 @@ namespace pelbenor.edag.lps
         {
             // Any cell change marks the dialog as changed; the flag is never reset.
             m_bChanged = true;
+            this.txtSum.Text = GetSum().ToString("N0");
         }
         private void agaDetails_Load(object sender, EventArgs e)
         {
