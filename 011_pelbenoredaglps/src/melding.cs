@@ -335,7 +335,7 @@ namespace pelbenor.edag.lps
                 }
                 else
                 {
-                    content = System.Text.Encoding.ASCII.GetString(bts);
+                    content = System.Text.Encoding.UTF8.GetString(bts);
                 }
                 if (filename != null)
                     filename = System.IO.Path.GetFileName(filename);
