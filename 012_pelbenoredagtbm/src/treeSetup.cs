@@ -746,8 +746,8 @@ namespace pelbenor.edag.tbm
             else if (elem.Elements(elem.GetDefaultNamespace() + "inntjeningsforhold").Any())
             {
                 XElement el = elem.Element(elem.GetDefaultNamespace() + "inntjeningsforhold");
-                if (el.Element("inntjeningsforhold") != null)
-                    tnTil.Nodes.Add(new TreeNode("Spesielle inntjeningsforhold: " + el.Element("inntjeningsforhold").Value));
+                if (el.Element(elem.GetDefaultNamespace() + "inntjeningsforhold") != null)
+                    tnTil.Nodes.Add(new TreeNode("Spesielle inntjeningsforhold: " + el.Element(elem.GetDefaultNamespace() + "inntjeningsforhold").Value));
             }
             else if (elem.Elements(elem.GetDefaultNamespace() + "livrente").Any())
             {
