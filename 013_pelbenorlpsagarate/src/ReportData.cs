@@ -189,9 +189,8 @@ namespace pelbenor.lps.agarate
                     _newRow["is_pension"] = true;
                     _newRow["taxregion"] = taxregion;
                     _newRow["value"] = CastingClass.GetSafeSKDInt(basepension);
-                    // Here rate is multiplied by 100, unlike every other row, which stores it as
-                    // is.
-                    _newRow["rate"] = rate * 100;
+                    // Here rate is stored as is, like every other row.
+                    _newRow["rate"] = rate;
                     _newRow["rate_percent"] = rate / 100;
                     _newRow["aga"] = CastingClass.GetSafeSKDInt(basepension * rate / 100);
                     _datatable.Rows.Add(_newRow);

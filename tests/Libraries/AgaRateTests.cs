@@ -40,6 +40,7 @@ namespace Tests.Libraries
             DataRow pension = rows.Select("is_pension = true").Single();
             Assert.AreEqual(10000m, pension["value"]);
             Assert.AreEqual(1410m, pension["aga"]);
+            Assert.AreEqual(14.1m, pension["rate"]);
             DataRow main = rows.Select("is_baseamount = true").Single();
             Assert.AreEqual("1902", main["municipalno"]);
             Assert.AreEqual("Tromsø", main["municipalname"]);
