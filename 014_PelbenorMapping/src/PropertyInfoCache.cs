@@ -10,18 +10,20 @@ namespace Pelbenor.Mapping {
   public class PropertyInfoCache {
 
     /// <summary>
-    /// A plain static Dictionary, so concurrent first lookups aren't synchronised.
+    /// A plain static Dictionary; every access locks on the dictionary itself.
     /// </summary>
     private static Dictionary<Type, PropertyInfo[]> _propInfoCache = new Dictionary<Type, PropertyInfo[]>();
 
     public static PropertyInfo[] GetValueTypeProperties(Type objType) {
 
       // Filled on first request; later calls return the same array instance.
-      if (!_propInfoCache.ContainsKey(objType)) {
-        _propInfoCache[objType] = objType.GetProperties().Where(p => p.PropertyType.IsValueType || p.PropertyType == typeof(string)).ToArray();
-      }
+      lock (_propInfoCache) {
+        if (!_propInfoCache.ContainsKey(objType)) {
+          _propInfoCache[objType] = objType.GetProperties().Where(p => p.PropertyType.IsValueType || p.PropertyType == typeof(string)).ToArray();
+        }
 
-      return _propInfoCache[objType];
+        return _propInfoCache[objType];
+      }
     }
   }
 }
