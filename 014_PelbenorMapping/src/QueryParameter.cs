@@ -19,9 +19,9 @@ namespace Pelbenor.Mapping {
         case ParameterDataType.VARCHAR: return System.Data.SqlDbType.VarChar;
         case ParameterDataType.INTEGER: return System.Data.SqlDbType.Int;
         case ParameterDataType.DECIMAL: return System.Data.SqlDbType.Decimal;
-        // DATE maps to SmallDateTime and DATE_TIME maps to Date, as written here.
+        // DATE maps to SmallDateTime and DATE_TIME maps to DateTime, as written here.
         case ParameterDataType.DATE: return System.Data.SqlDbType.SmallDateTime;
-        case ParameterDataType.DATE_TIME: return System.Data.SqlDbType.Date;
+        case ParameterDataType.DATE_TIME: return System.Data.SqlDbType.DateTime;
         case ParameterDataType.BINARY_DATA: return System.Data.SqlDbType.Binary;
         // BOOL travels as TinyInt.
         case ParameterDataType.BOOL: return System.Data.SqlDbType.TinyInt;
