@@ -17,7 +17,8 @@ namespace Pelbenor.Mapping.SQL
 
             for (var i = 0; i < sql.Length; i++)
             {
-                if (char.IsSeparator(sql.ElementAt(i)))
+                var c = sql.ElementAt(i);
+                if (char.IsSeparator(c) || char.IsWhiteSpace(c) || c == ',' || c == '(' || c == ')')
                     return i;
             }
 
