@@ -82,7 +82,7 @@ namespace Pelbenor.Mapping.SQL
             // each context prefix, on every call.
             _tableLookup.AddFromDataBase(prefixMappings.Select(m => m.ContextPrefix.Replace("..", "")), connection);
             // Begynner med den største til minst:
-            foreach (var prefix in prefixMappings.OrderByDescending(p => p.ContextPrefix.Length))
+            foreach (var prefix in prefixMappings.OrderByDescending(p => p.GenericPrefix.Length))
             {
                 var idx = replacedSql.IndexOf(prefix.GenericPrefix, StringComparison.OrdinalIgnoreCase);
                 while (idx >= 0)
