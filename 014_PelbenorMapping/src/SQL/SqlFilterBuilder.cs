@@ -93,7 +93,11 @@ namespace Pelbenor.Mapping.SQL
                     ProcessMethodCallExpression(methodCallExpression, whereClause, isNegated);
                     break;
                 case UnaryExpression unaryExpression:
-                    ProcessUnaryExpression(unaryExpression, whereClause);
+                    // Conversions added around nullable and enum members or values are looked through.
+                    if (unaryExpression.NodeType == ExpressionType.Convert && !(unaryExpression.Operand is MethodCallExpression))
+                        ProcessExpression(unaryExpression.Operand, whereClause, isRightSide);
+                    else
+                        ProcessUnaryExpression(unaryExpression, whereClause);
                     break;
                 default:
                     throw new NotSupportedException($"Expression type '{expression.GetType().Name}' is not supported.");
@@ -122,7 +126,7 @@ namespace Pelbenor.Mapping.SQL
 
         private void AppendConstantValue(object value, StringBuilder whereClause)
         {
-            whereClause.Append(value.GetSQLFriendlyValue(value.GetType()));
+            whereClause.Append(value.GetSQLFriendlyValue(value?.GetType() ?? typeof(object)));
         }
 
         /// <summary>
@@ -133,31 +137,39 @@ namespace Pelbenor.Mapping.SQL
         {
             whereClause.Append("(");
             ProcessExpression(expression.Left, whereClause);
+            if (expression.Right is ConstantExpression rightConstant && rightConstant.Value == null
+                && (expression.NodeType == ExpressionType.Equal || expression.NodeType == ExpressionType.NotEqual))
+            {
+                whereClause.Append(expression.NodeType == ExpressionType.Equal ? " IS NULL" : " IS NOT NULL");
+                whereClause.Append(")");
+                return;
+            }
             whereClause.Append(GetSqlOperator(expression.NodeType));
-            // The right side is flagged, so member accesses there are evaluated to values.
-            ProcessExpression(expression.Right, whereClause, true);
+            // The right side of a comparison is flagged, so member accesses there are evaluated to values.
+            var isLogical = expression.NodeType == ExpressionType.AndAlso || expression.NodeType == ExpressionType.OrElse;
+            ProcessExpression(expression.Right, whereClause, !isLogical);
             whereClause.Append(")");
         }
 
         private void ProcessMethodCallExpression(MethodCallExpression methodCall, StringBuilder whereClause, bool isNegated)
         {
-            // Contains on a string member becomes LIKE '%value%'. The argument must be a
-            // ConstantExpression, otherwise the cast throws.
+            // Contains on a string member becomes LIKE '%value%'. A non-constant argument is
+            // evaluated to its current value.
             if (methodCall.Method.Name == "Contains" && methodCall.Object is MemberExpression memberExpression)
             {
                 ProcessExpression(memberExpression, whereClause);
                 whereClause.Append(isNegated ? " NOT LIKE " : " LIKE ");
-                var constantExpression = (ConstantExpression)methodCall.Arguments[0];
+                var argumentValue = methodCall.Arguments[0] is ConstantExpression constantExpression ? constantExpression.Value : Expression.Lambda(methodCall.Arguments[0]).Compile().DynamicInvoke();
                 // Single quotes are doubled so the value stays inside the SQL literal; e.g. O'Neil
                 // becomes '%O''Neil%'.
-                whereClause.Append($"'%{constantExpression.Value?.ToString().Replace("'", "''")}%'");
+                whereClause.Append($"'%{argumentValue?.ToString().Replace("'", "''")}%'");
             }
             else if (methodCall.Method.Name == "StartsWith" && methodCall.Object is MemberExpression)
             {
                 ProcessExpression(methodCall.Object, whereClause);
                 whereClause.Append(isNegated ? " NOT LIKE " : " LIKE ");
-                var constantExpression = (ConstantExpression)methodCall.Arguments[0];
-                whereClause.Append($"'{constantExpression.Value?.ToString().Replace("'", "''")}%'");
+                var argumentValue = methodCall.Arguments[0] is ConstantExpression constantExpression ? constantExpression.Value : Expression.Lambda(methodCall.Arguments[0]).Compile().DynamicInvoke();
+                whereClause.Append($"'{argumentValue?.ToString().Replace("'", "''")}%'");
             }
             else if (methodCall.Method.Name == "IsNullOrWhiteSpace" || methodCall.Method.Name == "IsNullOrEmpty")
             {
@@ -173,8 +185,8 @@ namespace Pelbenor.Mapping.SQL
             {
                 // Handle property dictionary access (e.g., myobj.Props["A"])
                 var result = Expression.Lambda(methodCall).Compile().DynamicInvoke();
-                // The indexer result is written as a value; a null result throws here on GetType.
-                AppendValue(result, result.GetType(), whereClause);
+                // The indexer result is written as a value.
+                AppendValue(result, result?.GetType() ?? typeof(object), whereClause);
             }
             else
             {
