@@ -39,16 +39,16 @@ namespace Pelbenor.Mapping {
     }
   public class NormalizingSafeConverter : ISafeTypeConverter {
     public object SafeConvert(object value, Type dataType) {
-      // Null input gives false for bool, a boxed int 0 for other primitives and null otherwise.
+      // Null input gives false for bool, a boxed zero of the requested type for other primitives and null otherwise.
       if (value == DBNull.Value || value == null)
-        return dataType.IsPrimitive ? (dataType == typeof(bool) ? (object)false : (object)0) : (object)null;
+        return dataType.IsPrimitive ? (dataType == typeof(bool) ? (object)false : Activator.CreateInstance(dataType)) : (object)null;
 
       if (dataType == typeof(DateTime?))
         return (object)PELBENORConvert.ToDate(value, false);
       if (dataType == typeof(decimal))
         return MappingUtils.Normalize(PELBENORConvert.ToDecimal(value, (short)0, false));
 
-      return Convert.ChangeType(value, dataType);
+      return Convert.ChangeType(value, Nullable.GetUnderlyingType(dataType) ?? dataType);
     }
   }
 }
