@@ -30,8 +30,14 @@ namespace Pelbenor.NetSync.NonContext
       _con = con.IsTransActive ? con.CreateNewConnection() : con;
       if (_acLinkList.IsNullOrEmplty())
       {
-        _acLinkList = new List<ArchiveLink>();
         StartLocking(150, "arkivkode nummerserie", userID, userName);
+        _acLinkList = _acLinkRepo.GetAllByForeignKey(foreignKey, linkType);
+        if (!_acLinkList.IsNullOrEmplty())
+        {
+          _archiveCode = _acLinkList.First().ArchiveCode;
+          return;
+        }
+        _acLinkList = new List<ArchiveLink>();
         _serieRepo = new NumberSeriesRepository(con);
         _serie = _serieRepo.Get(useSeriesIfNew);
         // Post-increment: the current value becomes this archive code and the series advances by
