@@ -21,7 +21,7 @@ namespace Tests.Libraries
             Directory.CreateDirectory(_dir);
         }
 
-        private string File(string name, string text)
+        private string WriteFile(string name, string text)
         {
             string path = Path.Combine(_dir, name);
             System.IO.File.WriteAllText(path, text);
@@ -32,7 +32,7 @@ namespace Tests.Libraries
         public void BinDataHelper_StoresAZippedBlobAndReadsItBack()
         {
             Assert.IsTrue(PelbenorContextSingleton.Get().ExecuteNonQueries("INSERT INTO c..Dok (ID) VALUES (5); INSERT INTO c..Rep_Report_Local (ID) VALUES (8)"));
-            string source = File("brev.txt", "Hei og hå");
+            string source = WriteFile("brev.txt", "Hei og hå");
 
             var helper = new BinDataHelper();
             helper.SetUseZip(true);
@@ -57,7 +57,7 @@ namespace Tests.Libraries
         [Test]
         public void ZipHelper_ZipsUnzipsAndStoresFiles()
         {
-            string a = File("a.txt", "første"), b = File("b.txt", "andre");
+            string a = WriteFile("a.txt", "første"), b = WriteFile("b.txt", "andre");
             var zip = new ZipHelper();
             string archive = zip.Zip(a + "," + b, Path.Combine(_dir, "pakke.zip"), true, "to filer", "pw");
             Assert.AreEqual(Path.Combine(_dir, "pakke.zip"), archive, zip.LastErrorMessage);

@@ -165,7 +165,7 @@ namespace PlatformServer
             return t;
         }
 
-        public static object Plain(JToken t) => t == null || t.Type == JTokenType.Null ? null : t is JValue v ? v.Value : (object)t.ToString();
+        public static object Plain(JToken t) => t == null || t.Type == JTokenType.Null ? null : t is JValue v ? v.Value : t.ToString();
         static readonly IComparer<object> Order = Comparer<object>.Create((a, b) =>
             a == null || b == null ? (a == null ? 0 : 1) - (b == null ? 0 : 1) : Compare(a, b) ?? 0);
 
@@ -209,24 +209,24 @@ namespace PlatformServer
         static readonly Dictionary<string, object> Literals = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             { ["true"] = true, ["false"] = false, ["null"] = null };
 
-        readonly List<string> _t;
+        readonly List<string> _tokens;
         readonly string _model;
-        int _i;
+        int _pos;
 
-        Filter(List<string> tokens, string model) { _t = tokens; _model = model; }
+        Filter(List<string> tokens, string model) { _tokens = tokens; _model = model; }
         public static Func<JObject, bool> Parse(string text, string model)
         {
             if (string.IsNullOrWhiteSpace(text)) return _ => true;
             var f = new Filter(Tokenize(text), model);
             var e = f.Or();
-            if (f._i < f._t.Count) throw new ApiException(400, $"Unexpected '{f._t[f._i]}' in filter: {text}");
+            if (f._pos < f._tokens.Count) throw new ApiException(400, $"Unexpected '{f._tokens[f._pos]}' in filter: {text}");
             return row => Truthy(e(row));
         }
 
         static bool Truthy(object o) => o is bool b ? b : o != null && Query.Str(o).Equals("true", StringComparison.OrdinalIgnoreCase);
-        string Peek() => _i < _t.Count ? _t[_i] : null;
-        string Next() => _i < _t.Count ? _t[_i++] : throw new ApiException(400, "Filter ends too early");
-        bool Accept(string word) => Peek()?.Equals(word, StringComparison.OrdinalIgnoreCase) == true && ++_i > 0;
+        string Peek() => _pos < _tokens.Count ? _tokens[_pos] : null;
+        string Next() => _pos < _tokens.Count ? _tokens[_pos++] : throw new ApiException(400, "Filter ends too early");
+        bool Accept(string word) => Peek()?.Equals(word, StringComparison.OrdinalIgnoreCase) == true && ++_pos > 0;
         void Expect(string word) { if (!Accept(word)) throw new ApiException(400, $"Expected '{word}' in filter at '{Peek()}'"); }
 
         Func<JObject, object> Or() => Chain("or", And, (a, b) => a || b);
@@ -257,7 +257,7 @@ namespace PlatformServer
                 return r => { var v = left(r); return items.Any(it => Query.Compare(v, it(r)) == 0); };
             }
             if (Peek() == null || !Ops.TryGetValue(Peek().ToLowerInvariant(), out var op)) return left;
-            _i++;
+            _pos++;
             var right = Value();
             return r => op(Query.Compare(left(r), right(r)));
         }
@@ -271,7 +271,7 @@ namespace PlatformServer
             if (Literals.TryGetValue(t, out var lit)) return _ => lit;
             if (Peek() == "(" && Funcs.TryGetValue(t.ToLowerInvariant(), out var fn))
             {
-                _i++;
+                _pos++;
                 var a = Value(); Expect(","); var b = Value(); Expect(")");
                 return r => { var x = a(r); var y = b(r); return x != null && y != null && fn(Query.Str(x), Query.Str(y)); };
             }

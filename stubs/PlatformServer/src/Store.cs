@@ -174,8 +174,8 @@ namespace PlatformServer
         static JToken FromAccountNumber(Store store, JObject company, string accountNumber)
         {
             string digits = new string(accountNumber.Where(char.IsDigit).ToArray());
-            int[] w = { 5, 4, 3, 2, 7, 6, 5, 4, 3, 2 };
-            int check = digits.Length != 11 ? -1 : (11 - Enumerable.Range(0, 10).Sum(i => w[i] * (digits[i] - '0')) % 11) % 11;
+            int[] weights = { 5, 4, 3, 2, 7, 6, 5, 4, 3, 2 };
+            int check = digits.Length != 11 ? -1 : (11 - Enumerable.Range(0, 10).Sum(i => weights[i] * (digits[i] - '0')) % 11) % 11;
             if (check != (digits.Length == 11 ? digits[10] - '0' : -2)) throw new ApiException(400, "Invalid bank account number " + accountNumber);
             return Result(store, company, digits, "NO" + IbanCheck("NO", digits) + digits, digits.Substring(0, 4));
         }
