@@ -208,8 +208,7 @@ namespace Pelbenor.Platform.UI
             var selectedNumberSerie = GetSelectedNumberSerie();
             if (selectedNumberSerie != null)
             {
-                string text3 = text2;
-                text2 = text3 + Environment.NewLine + Environment.NewLine + "Valgt nummerserie: " + selectedNumberSerie.Name;
+                text2 += Environment.NewLine + Environment.NewLine + "Valgt nummerserie: " + selectedNumberSerie.Name;
             }
 
             if (MessageBox.Show(text2, "Bekreft sending", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -436,24 +435,21 @@ namespace Pelbenor.Platform.UI
             gridViewDateTimeColumn.Name = "date";
             gridViewDateTimeColumn.FieldName = "LogTime";
             gridViewDateTimeColumn.Width = 110;
-            GridViewDateTimeColumn column2 = gridViewDateTimeColumn;
-            grid.Columns.Add(column2);
+            grid.Columns.Add(gridViewDateTimeColumn);
             GridViewTextBoxColumn gridViewTextBoxColumn = new GridViewTextBoxColumn();
             gridViewTextBoxColumn.HeaderText = Transformer.V3KeyDisplayName;
             gridViewTextBoxColumn.Name = "entitykey";
             gridViewTextBoxColumn.FieldName = isNumericKey ? "LocalID" : "LocalStringID";
             gridViewTextBoxColumn.TextAlignment = ((!isNumericKey) ? ContentAlignment.MiddleLeft : ContentAlignment.MiddleRight);
             gridViewTextBoxColumn.Width = 110;
-            GridViewTextBoxColumn column3 = gridViewTextBoxColumn;
-            grid.Columns.Add(column3);
+            grid.Columns.Add(gridViewTextBoxColumn);
             GridViewTextBoxColumn gridViewTextBoxColumn2 = new GridViewTextBoxColumn();
             gridViewTextBoxColumn2.HeaderText = "Web ID";
             gridViewTextBoxColumn2.Name = "WebID";
             gridViewTextBoxColumn2.FieldName = "PlatformID";
             gridViewTextBoxColumn2.Width = 100;
             gridViewTextBoxColumn2.TextAlignment = ContentAlignment.MiddleRight;
-            GridViewTextBoxColumn column4 = gridViewTextBoxColumn2;
-            grid.Columns.Add(column4);
+            grid.Columns.Add(gridViewTextBoxColumn2);
             GridViewCheckBoxColumn gridViewCheckBoxColumn = new GridViewCheckBoxColumn();
             gridViewCheckBoxColumn.HeaderText = "Feil oppstod";
             gridViewCheckBoxColumn.Name = "IsError";
@@ -465,8 +461,7 @@ namespace Pelbenor.Platform.UI
             gridViewTextBoxColumn3.Name = "message";
             gridViewTextBoxColumn3.FieldName = "Message";
             gridViewTextBoxColumn3.Width = 600;
-            GridViewTextBoxColumn column5 = gridViewTextBoxColumn3;
-            grid.Columns.Add(column5);
+            grid.Columns.Add(gridViewTextBoxColumn3);
         }
 
         private void Grid_CellFormatting(object sender, CellFormattingEventArgs e)

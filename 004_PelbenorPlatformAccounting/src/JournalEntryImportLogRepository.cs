@@ -15,7 +15,7 @@ namespace Pelbenor.Platform.Accounting
     {
         private DBTableMapper<JournalEntryImportLogItem> _mapper;
 
-        private static readonly HashSet<string> _checkedClients = new HashSet<string>();
+        private static readonly HashSet<int> _checkedClients = new HashSet<int>();
         private static readonly object _checkLock = new object();
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace Pelbenor.Platform.Accounting
 
         private static void EnsureDBTable()
         {
-            string client = $"{PelbenorContextSingleton.Get().Client}";
+            int client = PelbenorContextSingleton.Get().Client;
             lock (_checkLock)
             {
                 if (_checkedClients.Contains(client))

@@ -41,10 +41,10 @@ namespace Pelbenor.Mapping {
     public object SafeConvert(object value, Type dataType) {
       // Null input gives false for bool, a boxed zero of the requested type for other primitives and null otherwise.
       if (value == DBNull.Value || value == null)
-        return dataType.IsPrimitive ? (dataType == typeof(bool) ? (object)false : Activator.CreateInstance(dataType)) : (object)null;
+        return dataType.IsPrimitive ? (dataType == typeof(bool) ? false : Activator.CreateInstance(dataType)) : null;
 
       if (dataType == typeof(DateTime?))
-        return (object)PELBENORConvert.ToDate(value, false);
+        return PELBENORConvert.ToDate(value, false);
       if (dataType == typeof(decimal))
         return MappingUtils.Normalize(PELBENORConvert.ToDecimal(value, (short)0, false));
 

@@ -39,8 +39,7 @@ public class LinkedDimensionsLookup
 	{
 		if (_linkedDimensions == null)
 		{
-			List<LinkedDimensions> t = await _session.Get<List<LinkedDimensions>>("/api/biz/dimensions");
-			_linkedDimensions = t;
+			_linkedDimensions = await _session.Get<List<LinkedDimensions>>("/api/biz/dimensions");
 		}
 	}
 }

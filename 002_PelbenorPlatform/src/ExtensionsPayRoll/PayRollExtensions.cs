@@ -203,8 +203,7 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
         {
             try
             {
-                var bilagNoMsg = PelbenorContextSingleton.Get().RunSingleResultSqlQuery<string>("SELECT BilagNrList FROM c..TransImportLog where PayRollID = " + PayRollID, "");
-                return bilagNoMsg;
+                return PelbenorContextSingleton.Get().RunSingleResultSqlQuery<string>("SELECT BilagNrList FROM c..TransImportLog where PayRollID = " + PayRollID, "");
             }
             catch (Exception e) { throw new Exception("PayRollIsPostedV3JounaleNo: " + e.Message); }
         }

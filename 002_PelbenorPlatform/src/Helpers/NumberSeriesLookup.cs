@@ -45,8 +45,7 @@ namespace Pelbenor.Platform.Helpers
 			if (_numberSeries == null)
 			{
 				string route = "api/biz/number-series?hateoas=false";
-				List<NumberSeries> t = await _session.Get<List<NumberSeries>>(route);
-				_numberSeries = t;
+				_numberSeries = await _session.Get<List<NumberSeries>>(route);
 			}
 		}
 	}

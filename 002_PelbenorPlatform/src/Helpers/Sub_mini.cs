@@ -26,8 +26,7 @@ namespace Pelbenor.Platform.Helpers
 			}
 			catch
 			{
-				returnValue = 0m;
-				return returnValue;
+				return 0m;
 			}
 		}
 
@@ -44,8 +43,7 @@ namespace Pelbenor.Platform.Helpers
 			}
 			catch
 			{
-				returnValue = 0;
-				return returnValue;
+				return 0;
 			}
 		}
 	}

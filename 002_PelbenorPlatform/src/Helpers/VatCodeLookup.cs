@@ -109,8 +109,7 @@ public class VatCodeLookup
 				throw new Exception("Can not load VAT codes from web. PlatformSession is not set");
 			}
 			string route = "api/biz/vattypes";
-			List<VATCode> t = await _session.Get<List<VATCode>>(route);
-			_webCodes = t;
+			_webCodes = await _session.Get<List<VATCode>>(route);
 		}
 	}
 }

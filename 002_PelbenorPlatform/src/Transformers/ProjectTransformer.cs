@@ -41,7 +41,7 @@ namespace Pelbenor.Platform.Transformers
         {
             isNumeric = true;
             var pr = entity as Project;
-            return pr == null ? (object)0 : pr.ProjectNumberNumeric;
+            return pr == null ? 0 : pr.ProjectNumberNumeric;
         }
 
         public Task<IList> LoadFromV3(List<string> pkList, PlatformSession session)

@@ -64,8 +64,7 @@ namespace Pelbenor.Automation.MELLARIO.Helpers
                 // Equality ignores IsLocal: a local and a global report with the same name count
                 // as equal, so list lookups and removals match either. Comparison is ordinal and
                 // case-sensitive.
-                bool areEquals = (other.ReportName == this.ReportName);
-                return areEquals;
+                return other.ReportName == this.ReportName;
             }
         }
 
