@@ -141,9 +141,9 @@ namespace Pelbenor.Platform.UI
             try
             {
                 Application.UseWaitCursor = true;
-                List<Company> list = await Session.GetCompanies();
+                List<Company> companies = await Session.GetCompanies();
                 // Company keys are compared case-insensitively and the first match wins.
-                _company = list.FirstOrDefault((Company c) => c.Key.Equals(Session.CurrentCompanyKey, StringComparison.OrdinalIgnoreCase));
+                _company = companies.FirstOrDefault((Company c) => c.Key.Equals(Session.CurrentCompanyKey, StringComparison.OrdinalIgnoreCase));
                 if (_company == null)
                 {
                     throw new Exception("Ingen firma med angitt firmanøkkel ble funnet");
@@ -178,10 +178,10 @@ namespace Pelbenor.Platform.UI
                 // Entry with ID 0, labelled to use the V3 id, is added first and selected by
                 // default. GetSelectedNumberSerieID also returns 0 when the combo is hidden or
                 // nothing is selected, so the sender gets 0 in all three cases.
-                NumberSeries numberSeries2 = new NumberSeries();
-                numberSeries2.ID = 0;
-                numberSeries2.Name = "Bruk id fra V3";
-                comboNumberSeries.Items.Add(numberSeries2);
+                NumberSeries useV3IdEntry = new NumberSeries();
+                useV3IdEntry.ID = 0;
+                useV3IdEntry.Name = "Bruk id fra V3";
+                comboNumberSeries.Items.Add(useV3IdEntry);
                 comboNumberSeries.Items.AddRange(numberSeries.ToArray());
                 comboNumberSeries.SelectedIndex = 0;
             }
@@ -203,15 +203,15 @@ namespace Pelbenor.Platform.UI
                 return;
             }
             // A null or empty key list is presented to the user as "alle" (all records).
-            string text = (Keys.IsNullOrEmplty() ? "alle" : Keys.Count.ToString());
-            string text2 = "Ønsker du å starte sending av " + text + " " + Transformer.EntityDisplayName.ToLower() + " til klient " + _company.Name + " ?";
+            string countText = (Keys.IsNullOrEmplty() ? "alle" : Keys.Count.ToString());
+            string question = "Ønsker du å starte sending av " + countText + " " + Transformer.EntityDisplayName.ToLower() + " til klient " + _company.Name + " ?";
             var selectedNumberSerie = GetSelectedNumberSerie();
             if (selectedNumberSerie != null)
             {
-                text2 += Environment.NewLine + Environment.NewLine + "Valgt nummerserie: " + selectedNumberSerie.Name;
+                question += Environment.NewLine + Environment.NewLine + "Valgt nummerserie: " + selectedNumberSerie.Name;
             }
 
-            if (MessageBox.Show(text2, "Bekreft sending", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            if (MessageBox.Show(question, "Bekreft sending", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 // The welcome panel is a child of the grid and covers it, so it is hidden before
                 // rows appear.
@@ -264,15 +264,15 @@ namespace Pelbenor.Platform.UI
                 {
                     throw new UserCancelException();
                 }
-                int num = _log.Count((PlatformAPILogElement l) => l.IsError);
-                string text = $"Sending av {entityList.Count} {Transformer.EntityDisplayName.ToLower()} fullført";
-                if (num > 0)
+                int errorCount = _log.Count((PlatformAPILogElement l) => l.IsError);
+                string resultText = $"Sending av {entityList.Count} {Transformer.EntityDisplayName.ToLower()} fullført";
+                if (errorCount > 0)
                 {
-                    text += $". Totalt har {num} feil oppstått ved sending. Du kan filtrere listen for å kun vise sendinger som feilet";
+                    resultText += $". Totalt har {errorCount} feil oppstått ved sending. Du kan filtrere listen for å kun vise sendinger som feilet";
                 }
                 pnlSubViewDetails.Visible = false;
-                txtInfo.Text = text;
-                MessageBox.Show(text, "Ferdig", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                txtInfo.Text = resultText;
+                MessageBox.Show(resultText, "Ferdig", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
             catch (UserCancelException)
             {

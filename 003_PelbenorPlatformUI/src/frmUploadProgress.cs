@@ -58,7 +58,7 @@ namespace Pelbenor.Platform.UI
           btnCancel.Click -= btnCancel_Click;
           // After the upload ends, the same button closes the form instead of raising
           // CancelRequested.
-          btnCancel.Click +=btnCancel_Clieck_ProgressFinished;
+          btnCancel.Click +=btnCancel_Click_ProgressFinished;
         }
 
       });
@@ -295,7 +295,7 @@ namespace Pelbenor.Platform.UI
     {
       CancelRequested?.Invoke(this, EventArgs.Empty);
     }
-    private void btnCancel_Clieck_ProgressFinished(object sender, EventArgs e)
+    private void btnCancel_Click_ProgressFinished(object sender, EventArgs e)
     {
       this.Close();
     }

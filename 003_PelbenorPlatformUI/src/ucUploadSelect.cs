@@ -16,7 +16,7 @@ namespace Pelbenor.Platform.UI
 {
     public partial class ucUploadSelect : UserControl, IPage, IPageContent
     {
-        private List<IV3EntityTransformer> _transformes;
+        private List<IV3EntityTransformer> _transformers;
         private bool _isControlsAdded = false;
         private IFlowControl _flowCtrl;
         private WizardSelections _wizardSelections;
@@ -42,7 +42,7 @@ namespace Pelbenor.Platform.UI
             if (wizSelections == null) throw new ArgumentException("No reference to wizard selections");
 
             InitializeComponent();
-            _transformes = selectable;
+            _transformers = selectable;
             _wizardSelections = wizSelections;
             // This must run before the checkboxes are built, because each checkbox reads the
             // previous selection to set its checked state.
@@ -52,9 +52,9 @@ namespace Pelbenor.Platform.UI
             BuildFromDimMapping(_wizardSelections.DimMappings);
         }
 
-        private void ShowWarning(string messge)
+        private void ShowWarning(string message)
         {
-            lblWarning.Text = messge;
+            lblWarning.Text = message;
             if (!pnlWarning.Visible)
             {
                 pnlWarning.Visible = true;
@@ -200,7 +200,7 @@ namespace Pelbenor.Platform.UI
                 foreach (Control c in flowPanel.Controls) c.Dispose();
                 AddSectionHeader("Register");
                 //add
-                foreach (var t in _transformes)
+                foreach (var t in _transformers)
                 {
                     AddTransformerCheckBox(t.EntityDisplayName, t);
                 }

@@ -43,12 +43,12 @@ namespace Pelbenor.Platform.Accounting
             
             var leftOutEntryNumbers = GetJournalEntryLinks();
 
-            var jornalEntryLines = journalEntryLinesResponse.Result;
+            var journalEntryLines = journalEntryLinesResponse.Result;
             
             //Fjern eventuelle overflødige linjer i inkludertlisten
-            for (var i = jornalEntryLines.Count - 1; i >= 0; i--)
+            for (var i = journalEntryLines.Count - 1; i >= 0; i--)
             {
-                var orgLine = jornalEntryLines[i];
+                var orgLine = journalEntryLines[i];
                 int v3EntryNumber;
 
                 // Uten PlatformID kan vi ikke sjekke eller skille mellom nye og allerede eksisterende bilag.
@@ -60,10 +60,10 @@ namespace Pelbenor.Platform.Accounting
                     if (includeExistingInV3)
                         orgLine.V3JournalEntryNumber = v3EntryNumber;
                     else
-                        jornalEntryLines.RemoveAt(i);
+                        journalEntryLines.RemoveAt(i);
                 }
             }
-            return jornalEntryLines;
+            return journalEntryLines;
 
         }
 

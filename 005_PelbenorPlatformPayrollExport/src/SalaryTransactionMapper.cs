@@ -344,14 +344,14 @@ namespace Pelbenor.Platform.PayrollExport
 
         private WageTypeSupplement getWageTypeSupplement(int WageTypeId, string supplementName)
         {
-            WageType w3 = _commonEntities.GetEntityList<WageType>().FirstOrDefault(x => x.ID.Equals(WageTypeId));
-            if (w3 == null)
+            WageType wageType = _commonEntities.GetEntityList<WageType>().FirstOrDefault(x => x.ID.Equals(WageTypeId));
+            if (wageType == null)
             {
                 return null;
             }
 
             // Supplement names are matched ignoring case.
-            return w3.SupplementaryInformations.FirstOrDefault(x => x.Name.Equals(supplementName, StringComparison.OrdinalIgnoreCase));
+            return wageType.SupplementaryInformations.FirstOrDefault(x => x.Name.Equals(supplementName, StringComparison.OrdinalIgnoreCase));
         }
 
         private string getV3SupplementsSql(int id)

@@ -253,7 +253,7 @@ namespace pelbenor.edag.lps
             step(stepper++, totalSteps);
             // Deductions come before income. Both look up employee nodes through GetEmployeeNode,
             // which may add a missing organisation or employee.
-            if (!AddDecuctions()) { if (!this.CancellationPending) ReportError("Error adding decuctions"); return; }
+            if (!AddDeductions()) { if (!this.CancellationPending) ReportError("Error adding decuctions"); return; }
 
             if (CancellationPending) { e.Cancel = true; m_timer.Stop(); return; }
             statusString = "Legger inn subsidier";
@@ -1242,7 +1242,7 @@ namespace pelbenor.edag.lps
         /// Adds each deduction transaction to the employee node found for its employment. A row
         /// whose employee cannot be found is reported and skipped, so it is not logged either.
         /// </summary>
-        private bool AddDecuctions()
+        private bool AddDeductions()
         {
             bool ok = true;
             double total = 0;
@@ -1259,21 +1259,21 @@ namespace pelbenor.edag.lps
                     ReportProgress(MyExtensionSupport.GetSafeInt(step++ / ((total == 0) ? 1 : total) * 100));
                 if (CancellationPending) return true;
 
-                InntektsMottaker vir = null;
-                vir = GetEmployeeNode(MyExtensionSupport.ts(r["empno"]), r["employmentid"].GetSafeInt());
-                if (vir == null)
+                InntektsMottaker mott = null;
+                mott = GetEmployeeNode(MyExtensionSupport.ts(r["empno"]), r["employmentid"].GetSafeInt());
+                if (mott == null)
                 {
                     ReportError("Did not find employee in a-melding (AddDeductions, empno: " + MyExtensionSupport.ts(r["empno"]) + ")");
                     Log("AddDeductions - Did not find employee in a-melding (AddDeductions, empno: "
                         + MyExtensionSupport.ts(r["empno"]) + ")", 0);
                     continue;
                 }
-                Fradrag inn = new Fradrag();
+                Fradrag fradrag = new Fradrag();
 
-                inn.beloep = r["total"].GetSafeDouble();
-                inn.beskrivelse = MyExtensionSupport.ts(r["edagdescription"]);
-                if (vir.fradrag == null) vir.fradrag = new List<Fradrag>();
-                vir.fradrag.Add(inn);
+                fradrag.beloep = r["total"].GetSafeDouble();
+                fradrag.beskrivelse = MyExtensionSupport.ts(r["edagdescription"]);
+                if (mott.fradrag == null) mott.fradrag = new List<Fradrag>();
+                mott.fradrag.Add(fradrag);
                 AddAbEntry(LOG_DBTABLE.trans, (int)r["id"]);
             }
             return ok;
@@ -1467,16 +1467,16 @@ namespace pelbenor.edag.lps
                         //4 = Skal ikke trekkes skatt av denne utbetalingen.
                         Skatteavgiftsregel = Inntekt.GetSkatteOgAvgiftsregel(MyExtensionSupport.GetSafeInt(dr["skavgregel"]));
                     }
-                    InntektsMottaker vir = null;
+                    InntektsMottaker mott = null;
 
-                    vir = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
-                    if (vir == null)
+                    mott = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
+                    if (mott == null)
                     {
                         ReportError("Did not find employee in a-melding (AddIncome, empno " + MyExtensionSupport.ts(dr["empno"]) + ")");
                         Log("AddIncome - Did not find employee in a-melding " + MyExtensionSupport.ts(dr["empno"]), 0);
                         continue;
                     }
-                    if (vir.inntekt == null) { vir.inntekt = new List<Inntekt>(); }
+                    if (mott.inntekt == null) { mott.inntekt = new List<Inntekt>(); }
 
                     Inntekt inn = new Inntekt();
 
@@ -1535,7 +1535,7 @@ namespace pelbenor.edag.lps
                         inn.loennsinntekt.beskrivelse = "trekkILoennForFerie";
                     }
 
-                    vir.inntekt.Add(inn);
+                    mott.inntekt.Add(inn);
 
                     // Extra information must be attached before adjust_AntallRequired runs,
                     // because that method reads persontype and nettoloenn from it.
@@ -1588,7 +1588,7 @@ namespace pelbenor.edag.lps
                         {
                             // Svalbard and Jan Mayen income also adds its amount to a zero-rate
                             // AGA base and attaches the matching stays.
-                            AddSvalbardOppholdAndNullAgaOnEmployee(vir, inn, dr["employmentid"], true);
+                            AddSvalbardOppholdAndNullAgaOnEmployee(mott, inn, dr["employmentid"], true);
                         }
                     }
                     AddAbEntry(LOG_DBTABLE.trans, (int)dr["id"]);
@@ -1964,17 +1964,17 @@ namespace pelbenor.edag.lps
                         //4 = Skal ikke trekkes skatt av denne utbetalingen.
                         Skatteavgiftsregel = Inntekt.GetSkatteOgAvgiftsregel(MyExtensionSupport.GetSafeInt(dr["skavgregel"]));
                     }
-                    InntektsMottaker vir = null;
+                    InntektsMottaker mott = null;
 
-                    vir = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
+                    mott = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
 
-                    if (vir == null)
+                    if (mott == null)
                     {
                         ReportError("Did not find employee in a-melding (AddCorporateIncome-empno:" + MyExtensionSupport.ts(dr["empno"]) + ")");
                         Log("AddIncome - Did not find employee in a-melding (AddCorporateIncome-empno:" + MyExtensionSupport.ts(dr["empno"]) + ")", 0);
                         continue;
                     }
-                    if (vir.inntekt == null) { vir.inntekt = new List<Inntekt>(); }
+                    if (mott.inntekt == null) { mott.inntekt = new List<Inntekt>(); }
                     Inntekt inntekt = new Inntekt();
                     inntekt.skatteOgAvgiftsregel = Skatteavgiftsregel;
                     inntekt.fordel = MyExtensionSupport.ts(dr["edagbenefit"]);
@@ -1987,7 +1987,7 @@ namespace pelbenor.edag.lps
                     inntekt.naeringsinntekt = new Naeringsinntekt() { beskrivelse = MyExtensionSupport.ts(dr["edagdescription"]) };
                     AddTillegg(inntekt.naeringsinntekt, dr);
 
-                    vir.inntekt.Add(inntekt);
+                    mott.inntekt.Add(inntekt);
                     AddAbEntry(LOG_DBTABLE.trans, (int)dr["id"]);
                 }
             }
@@ -2017,7 +2017,7 @@ namespace pelbenor.edag.lps
         {
 
             Tilleggsinformasjon til = null;
-            Spesifikasjon dun = null;
+            Spesifikasjon spesifikasjon = null;
 
             bool retval = true;
 
@@ -2413,36 +2413,36 @@ namespace pelbenor.edag.lps
                     }
                     else
                     {
-                        if (dun == null) dun = new Spesifikasjon();
+                        if (spesifikasjon == null) spesifikasjon = new Spesifikasjon();
 
 
                         if (dr["name"].Equals("erOpptjentPaaHjelpefartoey"))
                         {
-                            dun.erOpptjentPaaHjelpefartoey = (MyExtensionSupport.GetBooleanValue(getvalue(dr)));
+                            spesifikasjon.erOpptjentPaaHjelpefartoey = (MyExtensionSupport.GetBooleanValue(getvalue(dr)));
                         }
                         else if (dr["name"].Equals("erOpptjentPaaKontinentalsokkel"))
                         {
-                            dun.erOpptjentPaaKontinentalsokkel = (MyExtensionSupport.GetBooleanValue(getvalue(dr)));
+                            spesifikasjon.erOpptjentPaaKontinentalsokkel = (MyExtensionSupport.GetBooleanValue(getvalue(dr)));
                         }
                         else if (dr["name"].Equals("opptjeningsland"))
                         {
                             // Country codes are upper-cased, so "no" and "NO" give the same value.
-                            dun.opptjeningsland = MyExtensionSupport.ts(getvalue(dr)).ToUpper();
+                            spesifikasjon.opptjeningsland = MyExtensionSupport.ts(getvalue(dr)).ToUpper();
                         }
                         else if (dr["name"].Equals("skattemessigBosattILand"))
                         {
-                            dun.skattemessigBosattILand = MyExtensionSupport.ts(getvalue(dr)).ToUpper();
+                            spesifikasjon.skattemessigBosattILand = MyExtensionSupport.ts(getvalue(dr)).ToUpper();
                         }
                     }
                 }
 
-                if (dun != null)
+                if (spesifikasjon != null)
                 {
                     // The specification is only used for wage income. For other income types it is
                     // dropped.
                     if (inn as Loennsinntekt != null)
                     {
-                        ((Loennsinntekt)inn).spesifikasjon = dun;
+                        ((Loennsinntekt)inn).spesifikasjon = spesifikasjon;
                     }
                 }
 
@@ -2493,23 +2493,23 @@ namespace pelbenor.edag.lps
                         ReportProgress(MyExtensionSupport.GetSafeInt(step++ / ((total == 0) ? 1 : total) * 100));
                     if (CancellationPending) return true;
 
-                    InntektsMottaker vir = null;
-                    vir = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
+                    InntektsMottaker mott = null;
+                    mott = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
 
                     // A row without an employee node is reported, but unlike the other sections it
                     // is still logged and does not count in the total.
-                    if (vir == null)
+                    if (mott == null)
                     {
                         ReportError("Did not find employee in a-melding (AddTaxDraw, empno:" + dr["empno"] + ")");
                     }
                     else
                     {
-                        if (vir.forskuddstrekk == null) { vir.forskuddstrekk = new List<Forskuddstrekk>(); }
+                        if (mott.forskuddstrekk == null) { mott.forskuddstrekk = new List<Forskuddstrekk>(); }
 
                         // The description is only set when it is not empty.
                         if (dr["edagdescription"] != System.DBNull.Value && MyExtensionSupport.ts(dr["edagdescription"]).Length > 0)
                         {
-                            vir.forskuddstrekk.Add(new Forskuddstrekk()
+                            mott.forskuddstrekk.Add(new Forskuddstrekk()
                             {
                                 beloep = MyExtensionSupport.GetSafeSKDInt(dr["total"]),
                                 beskrivelse = MyExtensionSupport.ts(dr["edagdescription"])
@@ -2517,7 +2517,7 @@ namespace pelbenor.edag.lps
                         }
                         else
                         {
-                            vir.forskuddstrekk.Add(new Forskuddstrekk()
+                            mott.forskuddstrekk.Add(new Forskuddstrekk()
                             {
                                 beloep = MyExtensionSupport.GetSafeSKDInt(dr["total"])
                             });
@@ -2782,10 +2782,10 @@ namespace pelbenor.edag.lps
                         ReportProgress(MyExtensionSupport.GetSafeInt(step++ / ((total == 0) ? 1 : total) * 100));
                     if (CancellationPending) return true;
 
-                    InntektsMottaker vir = null;
+                    InntektsMottaker mott = null;
 
-                    vir = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
-                    if (vir == null)
+                    mott = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
+                    if (mott == null)
                     {
                         ReportError("Did not find employee in a-melding (AddPensionandSocial, empno:" + MyExtensionSupport.ts(dr["empno"]) + ")");
                         Log("AddIncome - Did not find employee in a-melding (AddPensjonAndSocial, empno: " + MyExtensionSupport.ts(dr["empno"]) + ")", 0);
@@ -2793,7 +2793,7 @@ namespace pelbenor.edag.lps
                     else
                     {
 
-                        if (vir.inntekt == null) { vir.inntekt = new List<Inntekt>(); }
+                        if (mott.inntekt == null) { mott.inntekt = new List<Inntekt>(); }
 
                         Inntekt inn = new Inntekt();
                         inn.fordel = MyExtensionSupport.ts(dr["edagbenefit"]);
@@ -2805,7 +2805,7 @@ namespace pelbenor.edag.lps
                         inn.pensjonEllerTrygd = new PensjonEllerTrygd() { beskrivelse = MyExtensionSupport.ts(dr["edagdescription"]) };
                         AddTillegg(inn.pensjonEllerTrygd, dr);
 
-                        vir.inntekt.Add(inn);
+                        mott.inntekt.Add(inn);
                         AddAbEntry(LOG_DBTABLE.trans, (int)dr["id"]);
                     }
                 }
@@ -2849,9 +2849,9 @@ namespace pelbenor.edag.lps
                         ReportProgress(MyExtensionSupport.GetSafeInt(step++ / ((total == 0) ? 1 : total) * 100));
                     if (CancellationPending) return true;
 
-                    InntektsMottaker vir = null;
-                    vir = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
-                    if (vir == null)
+                    InntektsMottaker mott = null;
+                    mott = GetEmployeeNode(MyExtensionSupport.ts(dr["empno"]), dr["employmentid"].GetSafeInt());
+                    if (mott == null)
                     {
                         ReportError("Did not find employee in a-melding (Utleggstrekk, empno: " + MyExtensionSupport.ts(dr["empno"]) + ")");
                         Log("AddDeductions - Did not find employee in a-melding (Utleggstrekk, empno: "
@@ -2862,8 +2862,8 @@ namespace pelbenor.edag.lps
 
                     inn.beloep = MyExtensionSupport.GetSafeSKDInt(dr["total"]);
                     inn.beskrivelse = MyExtensionSupport.ts(dr["edagdescription"]);
-                    if (vir.utleggstrekk == null) vir.utleggstrekk = new List<Utleggstrekk>();
-                    vir.utleggstrekk.Add(inn);
+                    if (mott.utleggstrekk == null) mott.utleggstrekk = new List<Utleggstrekk>();
+                    mott.utleggstrekk.Add(inn);
                     AddAbEntry(LOG_DBTABLE.trans, (int)dr["id"]);
 
                     totaltrekk += inn.beloep;

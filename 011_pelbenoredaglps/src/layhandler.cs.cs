@@ -36,13 +36,13 @@ namespace pelbenor
               m_slayName = layname;
           }
           // Row numbers start at 1, so zero or less means the caption key was not found.
-          int tmp = m_slay.FindRow(val, captionCol, 1);
-          if (tmp > 0)
+          int row = m_slay.FindRow(val, captionCol, 1);
+          if (row > 0)
           {
-            if (string.IsNullOrEmpty(m_slay.TextArray(valCol, tmp)))
+            if (string.IsNullOrEmpty(m_slay.TextArray(valCol, row)))
               return defVal;
             else
-              return m_slay.TextArray(valCol, tmp);
+              return m_slay.TextArray(valCol, row);
           }
           else
           {

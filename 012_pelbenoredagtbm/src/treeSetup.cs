@@ -1429,35 +1429,35 @@ namespace pelbenor.edag.tbm
         {
             try
             {
-                XElement elx = el.Element(el.GetDefaultNamespace() + "id");
-                XElement ely = el.Element(el.GetDefaultNamespace() + "navn");
-                XElement elz = el.Element(el.GetDefaultNamespace() + "alvorlighetsgrad");
-                XElement elzz = el.Element(el.GetDefaultNamespace() + "detaljer");
+                XElement elId = el.Element(el.GetDefaultNamespace() + "id");
+                XElement elNavn = el.Element(el.GetDefaultNamespace() + "navn");
+                XElement elAlvorlighetsgrad = el.Element(el.GetDefaultNamespace() + "alvorlighetsgrad");
+                XElement elDetaljer = el.Element(el.GetDefaultNamespace() + "detaljer");
 
                 TreeNode tnAvvik = new TreeNode("Avvik");
                 tnAvvik.BackColor = Color.Red;
-                if (elx != null)
+                if (elId != null)
                 {
-                    tnAvvik.Nodes.Add("ID: " + elx.Value);
+                    tnAvvik.Nodes.Add("ID: " + elId.Value);
                 }
-                if (ely != null)
+                if (elNavn != null)
                 {
-                    tnAvvik.Nodes.Add("Type: " + ely.Value);
+                    tnAvvik.Nodes.Add("Type: " + elNavn.Value);
                 }
-                if (elz != null)
+                if (elAlvorlighetsgrad != null)
                 {
-                    tnAvvik.Nodes.Add("Alvorlighetsgrad: " + elz.Value);
-                    if (elz.Value.Equals("avvisning"))
+                    tnAvvik.Nodes.Add("Alvorlighetsgrad: " + elAlvorlighetsgrad.Value);
+                    if (elAlvorlighetsgrad.Value.Equals("avvisning"))
                     {
                         tnAvvik.ImageIndex = 5;
                         tnAvvik.SelectedImageIndex = tnAvvik.ImageIndex;
                     }
-                    else if (elz.Value.Equals("oeyeblikkelig"))
+                    else if (elAlvorlighetsgrad.Value.Equals("oeyeblikkelig"))
                     {
                         tnAvvik.ImageIndex = 6;
                         tnAvvik.SelectedImageIndex = tnAvvik.ImageIndex;
                     }
-                    else if (elz.Value.Equals("retningslinje"))
+                    else if (elAlvorlighetsgrad.Value.Equals("retningslinje"))
                     {
                         tnAvvik.BackColor = Color.Yellow;
                         tnAvvik.ImageIndex = 3;
@@ -1465,9 +1465,9 @@ namespace pelbenor.edag.tbm
                     }
                 }
 
-                if (elzz != null)
+                if (elDetaljer != null)
                 {
-                    TreeNode tnDet = new TreeNode("Detaljer: " + elzz.Value);
+                    TreeNode tnDet = new TreeNode("Detaljer: " + elDetaljer.Value);
                     // The help link is stored on the node even when it is null or empty. Only the
                     // styling depends on it being set.
                     tnDet.Tag = helpLink;

@@ -168,7 +168,7 @@ namespace Pelbenor.NetSync
           ErrorMessage = string.Format("{0} {1} er for øyeblikket låst av {2}. Redigeringslåsen ble opprettet {3}. Denne låsen vil bli fjernet automatisk, vennligst vent", strRegister.ToUpper(), key, LockedByUserName, p_SafeReadCell(dt, 0, 1));
           // Silent callers and users without the right to clear locks get the exception without a
           // prompt.
-          if (silent || !p_CanUserDeactvateSync())
+          if (silent || !p_CanUserDeactivateSync())
           {
             throw new NetSyncException(ErrorMessage, false);
           }
@@ -262,7 +262,7 @@ namespace Pelbenor.NetSync
       }
     }
 
-    private bool p_CanUserDeactvateSync()
+    private bool p_CanUserDeactivateSync()
     {
       // Looked up once per instance and cached, since it needs COM calls and parsing of a layout.
       if (!_userCanDeactivate.HasValue)

@@ -221,8 +221,8 @@ namespace Pelbenor.Platform.Sales
 
         public async Task<IList> LoadFromV3(List<string> pkList, PlatformSession session)
         {
-            var canelSource = new CancellationTokenSource(); //just dummy
-            return await LoadFromV3(pkList, session, canelSource.Token);
+            var cancelSource = new CancellationTokenSource(); //just dummy
+            return await LoadFromV3(pkList, session, cancelSource.Token);
         }
 
         public async Task<IList> LoadFromV3(List<string> pkList, PlatformSession session, CancellationToken cancelToken)

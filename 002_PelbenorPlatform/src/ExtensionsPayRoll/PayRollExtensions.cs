@@ -459,9 +459,9 @@ namespace Pelbenor.Platform.ExtensionsPayRoll
                     // it. For example, amounts 100 and -40 on one draft ID give a single line of
                     // 60. The kept line is a copy, so the lines in the caller's array keep
                     // their own Lines_Amount.
-                    var ordererLines = postLists.Where(x => x != null && x.Lines_JournalEntryLineDraftID == jounalID).OrderByDescending(x => x.Account_AccountNumber);
+                    var orderedLines = postLists.Where(x => x != null && x.Lines_JournalEntryLineDraftID == jounalID).OrderByDescending(x => x.Account_AccountNumber);
                     List<JounalEntryPostList> newMergedList = new List<JounalEntryPostList>();
-                    foreach (var line in ordererLines)
+                    foreach (var line in orderedLines)
                     {
                         if (newMergedList.Count() == 0)
                             newMergedList.Add(JsonConvert.DeserializeObject<JounalEntryPostList>(JsonConvert.SerializeObject(line)));

@@ -49,13 +49,13 @@ namespace Pelbenor.Mapping.Data
                 string strServer = (string)us.db.servername;
                 string strUser = (string)us.db.user;
                 string strPsw = (string)us.db.pwd;
-                string strInitialCateleg = (string)us.db.FileName;
+                string strInitialCatalog = (string)us.db.FileName;
 
                 try
                 {
                     // The extended properties are passed as null here. The first attempt never
                     // includes them.
-                    strConnection = p_BuidConnectionString(strServer, strUser, strPsw, strInitialCateleg, null);
+                    strConnection = p_BuildConnectionString(strServer, strUser, strPsw, strInitialCatalog, null);
                 }
                 catch (Exception ex)
                 {
@@ -75,7 +75,7 @@ namespace Pelbenor.Mapping.Data
                     // A count that cannot be converted becomes 0, so the loop is skipped and every
                     // key stays null.
                     int iCount = PELBENORConvert.ToInt(objCount, 0);
-                    // Keys that stay null after the scan reach p_BuidConnectionString as null. A
+                    // Keys that stay null after the scan reach p_BuildConnectionString as null. A
                     // missing server name or initial catalog then throws, and the outer catch logs
                     // and rethrows.
                     var dicConnect = new System.Collections.Generic.Dictionary<string, string>
@@ -104,7 +104,7 @@ namespace Pelbenor.Mapping.Data
                         }
                     }
 
-                    strConnection = p_BuidConnectionString(dicConnect["server name"], dicConnect["user id"], dicConnect["password"], dicConnect["initial catalog"], dicConnect["extended properties"]);
+                    strConnection = p_BuildConnectionString(dicConnect["server name"], dicConnect["user id"], dicConnect["password"], dicConnect["initial catalog"], dicConnect["extended properties"]);
                 }
 
                 return strConnection;
@@ -121,7 +121,7 @@ namespace Pelbenor.Mapping.Data
         /// empty. The user and password are only used as a pair. If either is missing, Windows
         /// login is used instead.
         /// </summary>
-        private static string p_BuidConnectionString(string dataSrc, string user, string psw, string initCatalog, string extendedProps)
+        private static string p_BuildConnectionString(string dataSrc, string user, string psw, string initCatalog, string extendedProps)
         {
             if (string.IsNullOrEmpty(dataSrc))
             {
