@@ -139,7 +139,7 @@ namespace pelbenor.edag.tbm
             this.UseWaitCursor = true;
             ClearInfoPanel();
 
-            int verticalSpacing = 5;  // luft mellom elementene
+            int verticalSpacing = cDefaultVerticalSpacing;  // luft mellom elementene
             int horizontalSpacing = cDefaultHorizontalSpacing;  // luft mellom elementene
             int descWidth = 250;
 

@@ -28,9 +28,6 @@ namespace Pelbenor.NetSync
     LOCK_PURRING,
     LOCK_DOKUMENT,
     LOCK_HOVEDTILDELING = 101,
-    /// <summary>
-    /// Matches the 150 and 151 passed to StartLocking in ArchiveLinkLock.
-    /// </summary>
     LOCK_ARKIVKODESERIE = 150,
     LOCK_ARKIVKODE,
     LOCK_TRACKINGID_ORDRE = 160,

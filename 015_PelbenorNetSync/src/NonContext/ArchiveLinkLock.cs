@@ -30,7 +30,7 @@ namespace Pelbenor.NetSync.NonContext
       _con = con.IsTransActive ? con.CreateNewConnection() : con;
       if (_acLinkList.IsNullOrEmplty())
       {
-        StartLocking(150, "arkivkode nummerserie", userID, userName);
+        StartLocking((int)SyncLockType.LOCK_ARKIVKODESERIE, "arkivkode nummerserie", userID, userName);
         _acLinkList = _acLinkRepo.GetAllByForeignKey(foreignKey, linkType);
         if (!_acLinkList.IsNullOrEmplty())
         {
@@ -47,7 +47,7 @@ namespace Pelbenor.NetSync.NonContext
       }
       else
       {
-        StartLocking(151, "arkivkode nummerserie", userID, userName);
+        StartLocking((int)SyncLockType.LOCK_ARKIVKODE, "arkivkode nummerserie", userID, userName);
         _archiveCode = _acLinkList.First().ArchiveCode;
       }
     }
