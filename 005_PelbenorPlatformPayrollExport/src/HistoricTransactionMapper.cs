@@ -184,7 +184,7 @@ namespace Pelbenor.Platform.PayrollExport
                 return employments.First().ID;
             }
 
-            // Velg arbeidsforhold i virksomhet til den ansatte jobber (pri 1 '#22293 ' )
+            // Velg arbeidsforhold i virksomhet til den ansatte jobber (pri 1)
             var subEntityId = _commonEntities.GetEntityList<Employee>().First(x => x.ID == transaction.EmployeeID).SubEntityID;
             // When several employments match, the first in list order wins.
             var filteredEmployments = employments.Where(x => x.SubEntityID == subEntityId && x.Standard);
@@ -193,14 +193,14 @@ namespace Pelbenor.Platform.PayrollExport
                 return filteredEmployments.First().ID;
             }
 
-            // Velg arbeidsforholdet med tidligste startdato ('#22293 nummer 2)
+            // Velg arbeidsforholdet med tidligste startdato (pri 2)
             filteredEmployments = employments.Where(x => x.SubEntityID == subEntityId).OrderBy(x => x.StartDate);
             if (filteredEmployments.Any())
             {
                 return filteredEmployments.First().ID;
             }
 
-            // Til slutt, gjør samme soek som over (pri 1), men uten å krv til virksomhet ('#22293 nummer 3)
+            // Til slutt, gjør samme soek som over (pri 1), men uten å krv til virksomhet (pri 3)
             filteredEmployments = employments.Where(x => x.Standard);
             if (filteredEmployments.Any())
             {
@@ -385,7 +385,7 @@ namespace Pelbenor.Platform.PayrollExport
                     return response;
                 }
 
-                // spesialtilfelle for å ivareta overføring av kodelst, #22295.
+                // spesialtilfelle for å ivareta overføring av kodelst.
                 var settings = new JsonSerializerSettings
                 { 
                     NullValueHandling = NullValueHandling.Ignore,

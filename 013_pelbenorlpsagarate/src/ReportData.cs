@@ -176,7 +176,7 @@ namespace pelbenor.lps.agarate
                     _datatable.Rows.Add(_newRow);
                 }
 
-                /// Legg til pensjonister som egen post --#9726
+                /// Legg til pensjonister som egen post
                 if (basepension != decimal.Zero)
                 {
                     // Pensioners are taken out of the main base as well, after any refund has
