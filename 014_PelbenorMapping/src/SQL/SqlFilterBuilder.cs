@@ -186,7 +186,7 @@ namespace Pelbenor.Mapping.SQL
                 // Handle property dictionary access (e.g., myobj.Props["A"])
                 var result = Expression.Lambda(methodCall).Compile().DynamicInvoke();
                 // The indexer result is written as a value.
-                AppendValue(result, result?.GetType() ?? typeof(object), whereClause);
+                AppendConstantValue(result, whereClause);
             }
             else
             {
