@@ -175,12 +175,10 @@ namespace pelbenor.edag.lps
         {
             try
             {
-                // Text is set only on a type that is Control itself or derives from it through at
-                // most two levels, and among menu items only on an exact ToolStripMenuItem.
-                // Anything else, and any failed lookup, leaves the designer text unchanged.
-                if (o.GetType().Equals(typeof(Control)) ||
-                    o.GetType().BaseType.Equals(typeof(Control)) ||
-                    o.GetType().BaseType.BaseType.Equals(typeof(Control)))
+                // Text is set on any Control, the form itself included, and among menu items only
+                // on an exact ToolStripMenuItem. Anything else, and any failed lookup, leaves the
+                // designer text unchanged.
+                if (o is Control)
 
                     ((Control)o).Text = pelbenor.layhandler.GetLayoutString("a-ordning", cap, defVal, 1, col, "latCtrls");
                 else if (o.GetType().Equals(typeof(ToolStripMenuItem)))

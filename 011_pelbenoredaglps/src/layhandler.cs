@@ -66,21 +66,19 @@ namespace pelbenor
         Type check = typeof(Control);
         Type checkMenu = typeof(ToolStripMenuItem);
         Type checkTSS = typeof(ToolStripItem);
-        // Only the exact type and its first two base types are compared, so a Control derived
-        // three or more levels down is left unchanged.
-        if (o.GetType().Equals(check) || o.GetType().BaseType.Equals(check) || o.GetType().BaseType.BaseType.Equals(check))
+        if (check.IsInstanceOfType(o))
         {
           Control c = o as Control;
           if (c != null)
             c.Text = GetLayoutString(layname, cap, defVal, 1, col, "latCtrls");
         }
-        else if (o.GetType().Equals(checkMenu) || o.GetType().BaseType.Equals(checkMenu) || o.GetType().BaseType.BaseType.Equals(checkMenu))
+        else if (checkMenu.IsInstanceOfType(o))
         {
           ToolStripMenuItem c = o as ToolStripMenuItem;
           if (c != null)
             c.Text = GetLayoutString(layname, cap, defVal, 1, col, "latCtrls");
         }
-        else if (o.GetType().Equals(checkTSS) || o.GetType().BaseType.Equals(checkTSS) || o.GetType().BaseType.BaseType.Equals(checkTSS))
+        else if (checkTSS.IsInstanceOfType(o))
         {
           ToolStripItem c = o as ToolStripItem;
           if (c != null)

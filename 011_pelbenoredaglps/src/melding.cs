@@ -750,9 +750,9 @@ namespace pelbenor.edag.lps
                                         if (hs.ID == -1)
                                             continue; //somethings very wrong!
 
-                                        if (hs.oldStatus < 4)
+                                        if (hs.oldStatus < 2)
                                         {
-                                            hs.newStatus = 4;
+                                            hs.newStatus = 2;
                                             hs.meldingsID = mel.meldingsId;
                                             l_changelist.Add(hs);
                                         }

@@ -113,6 +113,26 @@ namespace Tests.AMeldingOverview
         }
 
         [Test]
+        public void Feedback_ReceivedWithDeviation_SetsSentWithDeviation()
+        {
+            var m = new melding(LISTTYPE.RECEIPTS);
+            Call(m, "UpdateStatus", "<melding xmlns='" + pelbenor.edag.retur.EDAGTilbakemelding_M.NS + "'><Mottak><mottattLeveranse><meldingsId>AB"
+                + _second + "</meldingsId><mottakstatus>mottattMedAvvik</mottakstatus></mottattLeveranse></Mottak></melding>", false);
+
+            int id = 0;
+            Assert.AreEqual(2, new MessageLog().GetMeldingsStatus("AB" + _second, ref id), "Sendt m/avvik");
+            Assert.AreEqual(2, m.dbt.Rows.Find(_second)["status"]);
+        }
+
+        [Test]
+        public void SetControlText_SetsTheCaptionOfAForm()
+        {
+            var form = new Form();
+            pelbenor.layhandler.SetControlText("a-ordning", form, "Caption", "A-ordningen");
+            Assert.AreEqual("A-ordningen", form.Text);
+        }
+
+        [Test]
         public void ShowFile_TreeMarksReceivedRejectedAndDeviations_SummaryFromFile()
         {
             const string ns = "urn:ske:fastsetting:innsamling:a-meldingen:tilbakemelding:v2_2";
