@@ -164,12 +164,12 @@ namespace Pelbenor.Common.HelpLib
             Decimal retDec = (Decimal)onFail;
             try
             {
-                // Dots become commas before parsing with the current culture, so "2.45" reads as
-                // 2,45 where the comma is the decimal separator. With decimals 1 that rounds to
-                // 2.5 under AwayFromZero and 2.4 under ToEven. An empty obj returns onFail
-                // unrounded.
+                // Dots become commas before parsing with a Norwegian culture, whatever the current
+                // one, so "2.45" reads as 2,45 where the comma is the decimal separator. With
+                // decimals 1 that rounds to 2.5 under AwayFromZero and 2.4 under ToEven. An empty
+                // obj returns onFail unrounded.
                 Decimal parsedDec;
-                if (!IsNullValue(obj) && Decimal.TryParse(PelbenorExtensions.SafeToString(obj).Replace('.', ','), out parsedDec))
+                if (!IsNullValue(obj) && Decimal.TryParse(PelbenorExtensions.SafeToString(obj).Replace('.', ','), NumberStyles.Number, CultureInfo.GetCultureInfo("nb-NO"), out parsedDec))
                     retDec = Math.Round(parsedDec, decimals, rounding);
             }
             catch (Exception) { }

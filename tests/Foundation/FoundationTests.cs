@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using NUnit.Framework;
@@ -96,6 +97,10 @@ namespace Tests.Foundation
             Assert.AreEqual(12, PELBENORConvert.ToInt("12"));
             Assert.AreEqual(-1, PELBENORConvert.ToInt("tolv", -1));
             Assert.AreEqual(new DateTime(2024, 3, 1), PELBENORConvert.ToDate("2024-03-01", null, true));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            try { Assert.AreEqual(2.5m, PELBENORConvert.ToDecimal("2.45", 0, 1, MidpointRounding.AwayFromZero)); }
+            finally { CultureInfo.CurrentCulture = culture; }
             Assert.AreEqual("x", PelbenorExtensions.SafeToString(null, "x"));
 
             string log = Path.GetTempFileName();
