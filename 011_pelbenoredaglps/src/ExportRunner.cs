@@ -2660,13 +2660,13 @@ namespace pelbenor.edag.lps
                     {
                         // A fixed amount per person uses one entry per organisation. The first row
                         // sets the rate and count. Later rows add their count to it, and each row
-                        // adds the rate once to the total. Three rows of 1 person at 100 give a
-                        // count of 3 and 300 in the total.
+                        // adds the rate times its count to the total. Three rows of 1 person at 100
+                        // give a count of 3 and 300 in the total.
                         if (vir.arbeidsgiveravgift.utenlandskeMedFastAvgiftsbeloep == null)
                         {
                             UtenlandskeMedFastAvgiftsbeloep nybelop = new UtenlandskeMedFastAvgiftsbeloep();
                             nybelop.beloepssatsForAvgiftsberegning = MyExtensionSupport.GetSafeDecimal(dr["rate"]);
-                            totalaga += nybelop.beloepssatsForAvgiftsberegning;
+                            totalaga += nybelop.beloepssatsForAvgiftsberegning * MyExtensionSupport.GetSafeInt(dr["antall"]);
                             nybelop.antallAvgiftsgrunnlagPersoner = MyExtensionSupport.GetSafeInt(dr["antall"]);
                             vir.arbeidsgiveravgift.utenlandskeMedFastAvgiftsbeloep =
                                 new List<UtenlandskeMedFastAvgiftsbeloep>();
@@ -2674,7 +2674,7 @@ namespace pelbenor.edag.lps
                         }
                         else
                         {
-                            totalaga += vir.arbeidsgiveravgift.utenlandskeMedFastAvgiftsbeloep[0].beloepssatsForAvgiftsberegning;
+                            totalaga += vir.arbeidsgiveravgift.utenlandskeMedFastAvgiftsbeloep[0].beloepssatsForAvgiftsberegning * MyExtensionSupport.GetSafeInt(dr["antall"]);
                             vir.arbeidsgiveravgift.utenlandskeMedFastAvgiftsbeloep[0].antallAvgiftsgrunnlagPersoner +=
                                 MyExtensionSupport.GetSafeInt(dr["antall"]);
                         }

@@ -120,6 +120,18 @@ namespace Tests.AMelding
         }
 
         [Test]
+        public void Build_FixedAmountPerPersonAga_SumsTheAmountForEveryPerson()
+        {
+            Sql("INSERT INTO y..LN_Aga (BatchID, OrgNo, TaxRegion, AgaYear, Rate, SpecialRate, BaseValue, EmpNo) VALUES"
+                + " (1, '973111222', 2, 2024, 500, 1, 0, 1), (1, '973111222', 2, 2024, 500, 1, 0, 2)");
+            CXmlEdag edag = Build(true).edag;
+
+            var fixedAmount = edag.m_lev.oppgave.GetVirksomhet("973111222").arbeidsgiveravgift.utenlandskeMedFastAvgiftsbeloep.Single();
+            Assert.AreEqual(2, fixedAmount.antallAvgiftsgrunnlagPersoner);
+            Assert.AreEqual(11280 + 790 + 2 * 500, edag.m_lev.oppgave.betalingsinformasjon.sumArbeidsgiveravgift);
+        }
+
+        [Test]
         public void Validate_BuiltMessagePasses_EmployeeWithoutSocialSecurityNumberFails()
         {
             var validator = new XMLValidator();
